@@ -1,0 +1,3 @@
+namespace WelveVex.BlueRider.SharePoint
+{
+}

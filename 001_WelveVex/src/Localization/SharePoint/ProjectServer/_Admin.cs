@@ -1,0 +1,13 @@
+using WelveVex.HookingLibrary;
+using Microsoft.Office.Project.Server;
+using Microsoft.Office.Project.Server.PWA.ApplicationPages;
+
+namespace WelveVex.Localization.SharePoint.ProjectServer
+{
+    /// <summary>
+    /// Has no members, so it adds no hooks of its own.
+    /// </summary>
+    public class _Admin
+    {
+    }
+}
