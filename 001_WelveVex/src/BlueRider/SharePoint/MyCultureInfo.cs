@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 
 using WelveVex.HookingLibrary;
-using WelveVex.HookingLibrary.InvokeHelper;
+using BlueRider.Sharepoint;
 using WelveVex.BlueRider;
 using WelveVex.BlueRider.Attributes;
 

@@ -330,7 +330,7 @@ namespace WelveVex.BlueRider.SharePoint
 			var today = DateTime.Today;
 			var intlDate = new IntlDate(today.Year, today.Month, today.Day);
 			int jday = intlDate.JDay;
-			JalaliCalendarImp.Microsoft_SharePoint_Utilities_HijriCalendarImpl_JulianDayToDate(jday, ref result, 0, 0);
+			MyHijriCalendarImp.JulianDayToDate(jday, ref result, 0, 0);
 			return result;
 		}
 

@@ -6,7 +6,7 @@ using System.Globalization;
 using System.Text.RegularExpressions;
 
 using WelveVex.HookingLibrary;
-using WelveVex.HookingLibrary.InvokeHelper;
+using BlueRider.Sharepoint;
 using WelveVex.BlueRider;
 using WelveVex.BlueRider.Attributes;
 
@@ -63,7 +63,7 @@ namespace WelveVex.BlueRider.SharePoint
                         ci = new CultureInfo("fa-IR", false);
                         // A fresh DateTimeFormatInfo is passed in, so the caller gets the culture
                         // that the helper returns and not the one built on the line above.
-                        ci = InvokeHelper.PersianCalendarHelper.SetPersianCalendar(ci, new DateTimeFormatInfo());
+                        ci = PersianCalendarHelper.SetPersianCalendar(ci, new DateTimeFormatInfo());
                         break;
                     case (Microsoft.SharePoint.SPCalendarType.Thai):
                         ci = new CultureInfo("th-TH");
@@ -122,7 +122,7 @@ namespace WelveVex.BlueRider.SharePoint
 
 			try
 			{
-                InvokeHelper.__InvokeHelper helper = new InvokeHelper.__InvokeHelper(this);
+                InvokeHelper helper = new InvokeHelper(this);
                 int _dataType = (int)helper.GetField("_dataType");
                 string dateFormat = (string)helper.Invoke("GetDateFormat");
 
@@ -133,7 +133,7 @@ namespace WelveVex.BlueRider.SharePoint
                 // The call goes through the hooked method, so the culture comes from the
                 // replacement above, including the Hijri-to-Persian mapping.
                 CultureInfo cultureInfoFromLCIDAndCalendarType = (CultureInfo)helper.InvokeStatic("GetCultureInfoFromLCIDAndCalendarType",(int)helper.GetProperty("Lcid"),(Microsoft.SharePoint.SPCalendarType)helper.GetProperty("CalendarType"));
-                __InvokeHelper helper2 = new __InvokeHelper(null, GetType().BaseType);
+                InvokeHelper helper2 = new InvokeHelper(null, GetType().BaseType);
                 string formattedDateStr = (string)helper2.InvokeStatic("ReplaceNonLatinDigitsAndPunctuation", (string)formattedValue);
                 string timezone = (string)helper.InvokeStatic("GetTimezone", formattedDateStr);
 				// The timezone suffix is removed before parsing and added back to the result
@@ -214,7 +214,7 @@ namespace WelveVex.BlueRider.SharePoint
 		/// This joins the escaped ignorable strings into one alternation. For example, "at" and
 		/// "de" give "at|de", and no strings give an empty string.
 		/// </summary>
-		private static string GenerateIgnorableDateformatStringsRegex(CultureInfo culture, __InvokeHelper helper)
+		private static string GenerateIgnorableDateformatStringsRegex(CultureInfo culture, InvokeHelper helper)
 		{
 			StringBuilder sb = new StringBuilder();
 			string[] ignorableStrings = GenerateIgnorableStrings(culture, helper);
@@ -251,7 +251,7 @@ namespace WelveVex.BlueRider.SharePoint
         /// This collects the distinct literal words from all of the culture's date patterns.
         /// Separator characters are removed and entries that end up empty are dropped.
         /// </summary>
-        private static string[] GenerateIgnorableStrings(CultureInfo culture, __InvokeHelper helper)
+        private static string[] GenerateIgnorableStrings(CultureInfo culture, InvokeHelper helper)
 		{
 			List<string> list = new List<string>();
             System.Text.RegularExpressions.Regex ignorableStringRegex = (System.Text.RegularExpressions.Regex)helper.StaticGetField("IgnorableStringsRegex");
@@ -327,19 +327,19 @@ namespace WelveVex.BlueRider.SharePoint
 			outputText.WriteLine(");");
 		}
 
-        private static void BuildDayRegExp(StreamWriter outputText, string name, string[] longNames, string[] shortNames, __InvokeHelper helper)
+        private static void BuildDayRegExp(StreamWriter outputText, string name, string[] longNames, string[] shortNames, InvokeHelper helper)
 		{
             helper.InvokeStatic("BuildDayRegExp", new Object[] { outputText, name, longNames, shortNames});
 		}
 
 
-        private static void BuildUnformatDateRegExp(StreamWriter outputText, string name, CultureInfo culture, __InvokeHelper helper)
+        private static void BuildUnformatDateRegExp(StreamWriter outputText, string name, CultureInfo culture, InvokeHelper helper)
         {
             helper.InvokeStatic("BuildUnformatDateRegExp", new object[] { outputText, name, culture });
         }
 
 
-        private static void BuildUnformatTimeRegExp(StreamWriter outputText, string name, CultureInfo culture, __InvokeHelper helper)
+        private static void BuildUnformatTimeRegExp(StreamWriter outputText, string name, CultureInfo culture, InvokeHelper helper)
 		{
             helper.InvokeStatic("BuildUnformatTimeRegExp", new object[] { outputText, name, culture });
 		}
@@ -357,7 +357,7 @@ namespace WelveVex.BlueRider.SharePoint
 			culture.DateTimeFormat.LongDatePattern = "dddd dd MM yyyy";
 			culture.DateTimeFormat.YearMonthPattern = "MMMM yyyy";
 			Type type = Type.GetType("Microsoft.Office.InfoPath.Server.Runtime.CultureDataBuilder, Microsoft.Office.InfoPath.Server, Version=14.0.0.0, Culture=neutral, PublicKeyToken=71e9bce111e9429c");
-			__InvokeHelper helper = new __InvokeHelper(null, type);
+			InvokeHelper helper = new InvokeHelper(null, type);
 			string variableNameBase = "dateTime" + culture.LCID.ToString(CultureInfo.InvariantCulture);
 			outputText.WriteLine("// culture info for {0}", culture.EnglishName);
 			outputText.WriteLine("var {0}=new Object;", variableNameBase);
@@ -397,7 +397,7 @@ namespace WelveVex.BlueRider.SharePoint
             
             
             Type _DataNumberInfo = Type.GetType("Microsoft.Office.InfoPath.Server.Controls.NumberFormattingInfo, Microsoft.Office.InfoPath.Server, Version=14.0.0.0, Culture=neutral, PublicKeyToken=71e9bce111e9429c");
-            __InvokeHelper helper_Number = new __InvokeHelper(null, _DataNumberInfo);
+            InvokeHelper helper_Number = new InvokeHelper(null, _DataNumberInfo);
 
             outputText.WriteLine("{0}={1}; ", variableNamePrefix + "k_intDecimalSeparator", (int)helper_Number.InvokeStatic("ParseSeparatorString", culture.NumberFormat.NumberDecimalSeparator));
 			outputText.WriteLine("{0}={1}; ", variableNamePrefix + "k_intGroupSeparator", (int)helper_Number.InvokeStatic("ParseSeparatorString", culture.NumberFormat.NumberGroupSeparator));

@@ -41,7 +41,7 @@ namespace WelveVex.Localization.NetFramework
             try{
                 string t = "test";
                 t.Normalize();
-                DateTimeFormatInfo info = this as DateTimeFormatInfo;
+                DateTimeFormatInfo info = (object)this as DateTimeFormatInfo;
 
                 // Values are read from the culture's internal table record; the code relies on the
                 // framework's private field names.
@@ -224,7 +224,7 @@ namespace WelveVex.Localization.NetFramework
                 object fieldVal = me.GetField("m_cultureTableRecord");
                 
                 PrintAppDomain();
-                DateTimeFormatInfo info = this as DateTimeFormatInfo;
+                DateTimeFormatInfo info = (object)this as DateTimeFormatInfo;
                 __GetField(info.GetType(), "m_cultureTableRecord");
                 
                 FieldInfo fieldInfo = info.GetType().GetField("m_cultureTableRecord", BindingFlags.SetField | BindingFlags.GetField | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);

@@ -57,7 +57,7 @@ namespace WelveVex.Localization.ProjectServer {
                 try {
                     {
                         CultureInfo persianCultureTODO = new CultureInfo(1065);
-                        persianCultureTODO = BlueRider.Sharepoint.PersianCalendarHelper.SetPersianCalendar(persianCultureTODO, new DateTimeFormatInfo());
+                        persianCultureTODO = global::BlueRider.Sharepoint.PersianCalendarHelper.SetPersianCalendar(persianCultureTODO, new DateTimeFormatInfo());
                         DateTime dateResult = new DateTime();
                         String[] dateSeggments = s.Split('/');
                         String first = string.Empty;
@@ -265,7 +265,7 @@ namespace WelveVex.Localization.ProjectServer {
                     // year, month and day come out in Persian.
                     if (textConverterObjX != null && ((TextConverter)textConverterObjX).LocaleCulture.LCID == 1065) {
                         CultureInfo persianCultureTODO = new CultureInfo(1065);
-                        persianCultureTODO = BlueRider.Sharepoint.PersianCalendarHelper.SetPersianCalendar(persianCultureTODO, new DateTimeFormatInfo());
+                        persianCultureTODO = global::BlueRider.Sharepoint.PersianCalendarHelper.SetPersianCalendar(persianCultureTODO, new DateTimeFormatInfo());
                         result = value.ToString(obj3.ToString(), persianCultureTODO.DateTimeFormat);
                     }
                     else {
@@ -291,7 +291,7 @@ namespace WelveVex.Localization.ProjectServer {
                 if (textConverter.LocaleCulture.LCID == 1065) {
                     try {
                         CultureInfo persianCultureTODO = new CultureInfo(1065);
-                        persianCultureTODO = BlueRider.Sharepoint.PersianCalendarHelper.SetPersianCalendar(persianCultureTODO, new DateTimeFormatInfo());
+                        persianCultureTODO = global::BlueRider.Sharepoint.PersianCalendarHelper.SetPersianCalendar(persianCultureTODO, new DateTimeFormatInfo());
                         DateTime dateResult = new DateTime();
                         String[] dateSeggments = ((string)value).Split('/');
                         String first = string.Empty;
@@ -621,7 +621,7 @@ namespace WelveVex.Localization.ProjectServer {
                 if (m_FixedPersianCultureInfo == null) {
                     var fa = new CultureInfo(1065, false);
                     
-                    m_FixedPersianCultureInfo = BlueRider.Sharepoint.PersianCalendarHelper.FixPersianCulture(fa, true);
+                    m_FixedPersianCultureInfo = global::BlueRider.Sharepoint.PersianCalendarHelper.FixPersianCulture(fa, true);
                 }
                 return m_FixedPersianCultureInfo;
             }

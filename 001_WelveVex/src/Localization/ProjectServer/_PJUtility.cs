@@ -54,10 +54,10 @@ namespace WelveVex.Localization.ProjectServer
 
 
         /// <summary>Gets the target module.</summary>
-        public static TargetModule GetTargetModule()
+        public static TargetAssembly GetTargetModule()
         {
             // Only PerformGregorianCalendarCheck is registered, in the PWA assembly.
-            TargetModule result = new TargetModule(ProjectServerAssemblyNames.Project_Server_PWA);
+            TargetAssembly result = new TargetAssembly(ProjectServerAssemblyNames.Project_Server_PWA);
 
             result.AddTargetHook(
                                         new ManagedMethodDef("Microsoft.Office.Project.PWA.PJUtility", "PerformGregorianCalendarCheck"),

@@ -1,4 +1,4 @@
-using BeldeTo.Sharepoint;
+using BlueRider.Sharepoint;
 using Microsoft.Office.Project.Server.Administration;
 using Microsoft.Office.Project.Server.BusinessLayer;
 using Microsoft.Office.Project.Server.Library;
@@ -51,7 +51,7 @@ namespace WelveVex.Localization.ProjectServer
 
         public void set_LocaleCulture(CultureInfo value)
         {
-            var h = new BeldeTo.Sharepoint.InvokeHelper(this);
+            var h = new InvokeHelper(this);
             // Conversion happens on write, so the stored field already holds the Persian calendar.
             if (value != null && value.LCID == 1065)
             {
@@ -62,7 +62,7 @@ namespace WelveVex.Localization.ProjectServer
 
         public CultureInfo get_LocaleCulture()
         {
-            var h = new BeldeTo.Sharepoint.InvokeHelper(this);
+            var h = new InvokeHelper(this);
             CultureInfo _localeCulture = (CultureInfo)h.GetField("_localeCulture");
             // With no locale culture set, the language culture is returned, read through the
             // property so it passes the same Persian handling.
@@ -82,7 +82,7 @@ namespace WelveVex.Localization.ProjectServer
 
         public void set_LanguageCulture(CultureInfo value)
         {
-            var h = new BeldeTo.Sharepoint.InvokeHelper(this);
+            var h = new InvokeHelper(this);
             if (value != null && value.LCID == 1065)
             {
                 value = PersianCalendarHelper.SetPersianCalendar(value, new DateTimeFormatInfo());
@@ -93,7 +93,7 @@ namespace WelveVex.Localization.ProjectServer
         public CultureInfo get_LanguageCulture()
         {
 
-            var h = new BeldeTo.Sharepoint.InvokeHelper(this);
+            var h = new InvokeHelper(this);
             int num;
             // A set field wins over the numeric LCID; a converted culture is written back so later
             // reads find it ready.

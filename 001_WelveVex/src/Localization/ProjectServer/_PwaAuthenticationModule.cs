@@ -151,9 +151,9 @@ namespace WelveVex.Localization.ProjectServer
         /// Hooks the PWA module's handler to the private method here of the same name; the names
         /// must match exactly.
         /// </summary>
-        public static TargetModule GetTargetModule()
+        public static TargetAssembly GetTargetModule()
         {
-            TargetModule target = new TargetModule(ProjectServerAssemblyNames.Project_Server_PWA);
+            TargetAssembly target = new TargetAssembly(ProjectServerAssemblyNames.Project_Server_PWA);
             target.AddTargetHook(
                 new ManagedMethodDef("Microsoft.Office.Project.PWA.PwaAuthenticationModule", "Application_PreRequestExecuteAppHandler"),
                 new ManagedMethodDef(typeof(_PwaAuthenticationModule), "Application_PreRequestExecuteAppHandler"));

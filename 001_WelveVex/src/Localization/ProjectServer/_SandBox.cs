@@ -8,7 +8,7 @@ using System.Web.UI.WebControls;
 using System.Data.SqlClient;
 using System.Globalization;
 using WelveVex.HookingLibrary;
-using BeldeTo.Sharepoint;
+using BlueRider.Sharepoint;
 using Microsoft.Office.Project.PWA;
 using Microsoft.Office.Project.PWA.Admin;
 using qmd = Microsoft.Office.Project.PWA.CommonControls;

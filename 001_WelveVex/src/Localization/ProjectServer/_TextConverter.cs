@@ -14,19 +14,19 @@ namespace WelveVex.Localization.ProjectServer
         public System.Globalization.DateTimeFormatInfo DateFormat
         {
             get {
-                WelveVex.HookingLibrary.InvokeHelper.__InvokeHelper invoker;
+                global::BlueRider.Sharepoint.InvokeHelper invoker;
                 Microsoft.Office.Project.Conversion.TextConverter converter;
                 bool tracePCalFix = false;
                 System.Globalization.DateTimeFormatInfo dateTimeFormat;
               
-                invoker = new WelveVex.HookingLibrary.InvokeHelper.__InvokeHelper(this);
+                invoker = new global::BlueRider.Sharepoint.InvokeHelper(this);
 
                 dateTimeFormat =
                     (System.Globalization.DateTimeFormatInfo)invoker.GetField("dateTimeFormat");
 
                 // The "as" cast yields null unless this code runs as a TextConverter, and the
                 // null-field branch then dereferences it.
-                converter = this as Microsoft.Office.Project.Conversion.TextConverter;
+                converter = (object)this as Microsoft.Office.Project.Conversion.TextConverter;
 
                 if (dateTimeFormat == null)
                 {

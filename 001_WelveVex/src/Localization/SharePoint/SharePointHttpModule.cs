@@ -37,7 +37,7 @@ namespace WelveVex.Localization.SharePoint
         /// Returns false when any module fails to add; the modules added before the failure stay
         /// registered with the engine.
         /// </summary>
-        static bool CreateProjectServerHooks()
+        internal static bool CreateProjectServerHooks()
         {
             bool res = true;
             Utils.TraceStart("Start creating Project Server hooks");

@@ -2,7 +2,7 @@ using WelveVex.HookingLibrary;
 using Microsoft.Office.Project.Server;
 using Microsoft.Office.Project.Server.PWA.ApplicationPages;
 
-namespace WelveVex.Localization.SharePoint.ProjectServer
+namespace WelveVex.Localization.ProjectServer
 {
     /// <summary>
     /// Has no members, so it adds no hooks of its own.
