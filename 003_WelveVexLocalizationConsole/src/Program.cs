@@ -56,7 +56,7 @@ namespace WelveVex.Localization.Console
             Initialize();
             Utils.ConsoleTrace = !quiet;
 
-            if (!quiet)
+            if (!quiet && Type.GetType("Mono.Runtime") == null)
                 AllocConsole();
             Utils.ConsoleTraceSource.Listeners.Add(new WelveVexConsoleTraceListener());
             bool res = HookingInstance.CurrentInstance.Commander.Execute(cmd);

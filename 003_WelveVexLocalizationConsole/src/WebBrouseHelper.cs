@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using System.IO;
 using System.Globalization;
 using System.Reflection;
-using WelveVex.Library.Trace;
+using GNTrace = WelveVex.HookingLibrary.Utils;
 
 namespace WelveVex.Localization.Console
 {
