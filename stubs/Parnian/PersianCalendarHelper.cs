@@ -1,5 +1,6 @@
 // Part of the Parnian stand-in: reads a date written as year/month/day or day/month/year, with
-// Latin, Persian or Arabic-Indic digits and an optional time. Years up to 1900 are read in the
+// Latin, Persian or Arabic-Indic digits and an optional time; with the year last, the day comes
+// first unless the culture writes the month first. Years up to 1900 are read in the
 // Persian calendar and later years in the Gregorian one.
 using System;
 using System.Globalization;
@@ -31,7 +32,12 @@ namespace Parnian.Library.PersianCulture
             }
             else if (parts[2].Length > 2)
             {
-                year = int.Parse(parts[2]); month = int.Parse(parts[1]); day = int.Parse(parts[0]);
+                // Day first, unless the culture writes the month first (as en-US does).
+                string pattern = culture.DateTimeFormat.ShortDatePattern;
+                bool monthFirst = !pattern.StartsWith("y") && pattern.IndexOf('M') < pattern.IndexOf('d');
+                year = int.Parse(parts[2]);
+                month = int.Parse(parts[monthFirst ? 0 : 1]);
+                day = int.Parse(parts[monthFirst ? 1 : 0]);
             }
             else
                 return false;

@@ -1,0 +1,52 @@
+using System.Diagnostics;
+using System.Linq;
+using System.Windows.Forms;
+using BlueRider.Sharepoint;
+using WelveVex.HookingLibrary;
+using WelveVex.Localization.Console;
+using Xunit;
+
+namespace WelveVex.Tests
+{
+    public class ConsoleTests
+    {
+        [Fact]
+        public void The_program_runs_one_command_and_exits_with_its_result()
+        {
+            string output;
+            Assert.Equal(0, Hosted.Run("WelveVexLocalizationConsole.exe", "help /quiet", out output));
+            Assert.Contains("CheckLicense", output);
+            Assert.DoesNotContain("Press any key", output);
+
+            Assert.Equal(1, Hosted.Run("WelveVexLocalizationConsole.exe", "nothing /quiet", out output));
+            Assert.Contains("Unknown command 'nothing'", output);
+
+            Assert.Equal(0, Hosted.Run("WelveVexLocalizationConsole.exe", "modules", out output));
+            Assert.Contains("12  SharePoint", output);
+            Assert.Contains("Press any key to continue", output);
+        }
+
+        [Fact]
+        public void The_window_runs_a_command_and_shows_what_it_tells()
+        {
+            Hosted.AddLocalizers();
+            using (Main window = new Main())
+            {
+                try
+                {
+                    TextBox output = (TextBox)new InvokeHelper(window).GetField("outputBox");
+                    Assert.True(window.ExecuteCommand("  "));
+                    Assert.Equal("", output.Text);
+                    Assert.True(window.ExecuteCommand("/win modules "));
+                    Assert.Contains("13  ProjectServer", output.Text);
+                    Assert.Equal("/win modules", ((TextBox)new InvokeHelper(window).GetField("commandBox")).Text);
+                }
+                finally
+                {
+                    foreach (TraceListener listener in Utils.ConsoleTraceSource.Listeners.Cast<TraceListener>().Where(l => l.GetType().DeclaringType == typeof(Main)).ToList())
+                        Utils.ConsoleTraceSource.Listeners.Remove(listener);
+                }
+            }
+        }
+    }
+}
