@@ -48,7 +48,7 @@ namespace WelveVex.Localization.Console
         {
             Text = "WelveVex Localization Console";
             ClientSize = new Size(640, 400);
-            Panel commandPanel = new Panel { Dock = DockStyle.Top, Height = commandBox.PreferredHeight };
+            Panel commandPanel = new Panel { Dock = DockStyle.Top, Height = Math.Max(commandBox.PreferredHeight, runButton.PreferredSize.Height) };
             commandPanel.Controls.Add(commandBox);
             commandPanel.Controls.Add(runButton);
             Controls.Add(outputBox);

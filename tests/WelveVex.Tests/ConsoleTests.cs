@@ -39,7 +39,11 @@ namespace WelveVex.Tests
                     Assert.Equal("", output.Text);
                     Assert.True(window.ExecuteCommand("/win modules "));
                     Assert.Contains("13  ProjectServer", output.Text);
-                    Assert.Equal("/win modules", ((TextBox)new InvokeHelper(window).GetField("commandBox")).Text);
+                    TextBox command = (TextBox)new InvokeHelper(window).GetField("commandBox");
+                    Assert.Equal("/win modules", command.Text);
+                    command.Text = "trace";
+                    new InvokeHelper(new InvokeHelper(window).GetField("runButton")).Invoke("OnClick", System.EventArgs.Empty);
+                    Assert.Contains("Global trace: ", output.Text);
                 }
                 finally
                 {

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using Microsoft.Office.Project.Conversion;
 using Microsoft.Office.Project.PWA;
 using Microsoft.SharePoint;
@@ -66,6 +67,18 @@ namespace WelveVex.Tests
             CultureInfo persian = global::BlueRider.Sharepoint.PersianCalendarHelper.SetPersianCalendar(new CultureInfo("fa-IR"), new DateTimeFormatInfo());
             Hosted.InCulture(persian, () =>
                 Assert.IsType<PersianCalendar>(new TextConverter(new CultureInfo("en-US"), persian).DateFormat.Calendar));
+        }
+
+        [Fact]
+        public void Injecting_again_replaces_the_Project_Server_hooks_instead_of_adding_them()
+        {
+            Hosted.Activate();
+            Func<int> dateConverterHooks = () => HookingInstance.CurrentInstance.Engine.Modules
+                .SelectMany(m => m.Hooks).Count(h => h.Target.TypeName == typeof(DateConverter).FullName);
+            int hooks = dateConverterHooks();
+            Assert.Equal(7, hooks);
+            Assert.True(new ProjectServerLocalizationModule().Inject());
+            Assert.Equal(hooks, dateConverterHooks());
         }
 
         [Fact]
