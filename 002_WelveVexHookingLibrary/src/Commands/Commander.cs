@@ -195,29 +195,31 @@ namespace WelveVex.HookingLibrary
             return true;
         }
 
-        private static bool TraceCommand(string[] args)
+        private static void TalkTrace()
         {
-            if (args.Length == 2 && (args[1].Equals("on", StringComparison.OrdinalIgnoreCase) || args[1].Equals("off", StringComparison.OrdinalIgnoreCase)))
-            {
-                bool on = args[1].Equals("on", StringComparison.OrdinalIgnoreCase);
-                if (args[0].Equals("Global", StringComparison.OrdinalIgnoreCase))
-                    Settings.GlobalTrace = Utils.GlobalTrace = on;
-                else if (args[0].Equals("Local", StringComparison.OrdinalIgnoreCase))
-                    Settings.LocalTrace = Utils.LocalTrace = on;
-                else
-                    args = null;
-                if (args != null)
-                    HookingInstance.CurrentInstance.HookingConfig.Save();
-            }
-            else if (args.Length != 0)
-                args = null;
-            if (args == null)
-            {
-                Utils.Talk(Commands.Trace_Help);
-                return false;
-            }
             Utils.Talk("Global trace: {0}", Settings.GlobalTrace ? "on" : "off");
             Utils.Talk("Local trace: {0}", Settings.LocalTrace ? "on" : "off");
+        }
+
+        private static bool TraceCommand(string[] args)
+        {
+            if (args.Length != 0)
+            {
+                bool global = args.Length == 2 && args[0].Equals("Global", StringComparison.OrdinalIgnoreCase);
+                bool local = args.Length == 2 && args[0].Equals("Local", StringComparison.OrdinalIgnoreCase);
+                if (!(global || local) || !(args[1].Equals("on", StringComparison.OrdinalIgnoreCase) || args[1].Equals("off", StringComparison.OrdinalIgnoreCase)))
+                {
+                    Utils.Talk(Commands.Trace_Help);
+                    return false;
+                }
+                bool on = args[1].Equals("on", StringComparison.OrdinalIgnoreCase);
+                if (global)
+                    Settings.GlobalTrace = Utils.GlobalTrace = on;
+                else
+                    Settings.LocalTrace = Utils.LocalTrace = on;
+                HookingInstance.CurrentInstance.HookingConfig.Save();
+            }
+            TalkTrace();
             return true;
         }
 
@@ -225,7 +227,7 @@ namespace WelveVex.HookingLibrary
         {
             Utils.Talk("Parnian: {0}", Parnian.CheckParnian(false) ? "ready" : "not ready");
             TalkSettings();
-            TraceCommand(new string[0]);
+            TalkTrace();
             return Modules(args);
         }
 
