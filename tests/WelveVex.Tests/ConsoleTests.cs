@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using BlueRider.Sharepoint;
@@ -50,6 +51,32 @@ namespace WelveVex.Tests
                     foreach (TraceListener listener in Utils.ConsoleTraceSource.Listeners.Cast<TraceListener>().Where(l => l.GetType().DeclaringType == typeof(Main)).ToList())
                         Utils.ConsoleTraceSource.Listeners.Remove(listener);
                 }
+            }
+        }
+
+        [Fact]
+        public void Embedded_files_are_extracted_into_a_folder_named_after_their_assembly()
+        {
+            System.Reflection.Assembly assembly = typeof(ConsoleTests).Assembly;
+            string root = Path.Combine(Path.GetTempPath(), "WelveVex.Tests.Extract");
+            if (Directory.Exists(root))
+                Directory.Delete(root, true);
+            try
+            {
+                Assert.True(HTMLResourceHelper.ExtractHTMLResources(assembly, null, root));
+                string folder = Path.Combine(root, "WelveVex.Tests");
+                Assert.Equal(new[] { Path.Combine(folder, "index.htm") }, Directory.GetFiles(folder));
+                MemoryStream embedded = new MemoryStream();
+                assembly.GetManifestResourceStream("WelveVex.Tests.Data.index.htm").CopyTo(embedded);
+                Assert.Equal(embedded.ToArray(), File.ReadAllBytes(Path.Combine(folder, "index.htm")));
+
+                string notAFolder = Path.Combine(root, "file");
+                File.WriteAllText(notAFolder, "");
+                Assert.Throws<IOException>(() => HTMLResourceHelper.ExtractHTMLResources(assembly, null, notAFolder));
+            }
+            finally
+            {
+                Directory.Delete(root, true);
             }
         }
     }
