@@ -1,10 +1,14 @@
 using System;
 using System.Globalization;
+using System.IO;
+using System.Web;
+using System.Web.UI;
 using BlueRider.Sharepoint;
 using Microsoft.Office.Project.Conversion;
 using Microsoft.Office.Project.Data;
 using Microsoft.Office.Project.PWA;
 using Microsoft.SharePoint;
+using WelveVex.Localization.ProjectServer;
 using Xunit;
 
 namespace WelveVex.Tests
@@ -50,6 +54,8 @@ namespace WelveVex.Tests
         {
             DateConverter converter = Converter("en-US");
             Assert.Equal("2023 3 08/11 14:5", converter.Format(Day.AddHours(14).AddMinutes(5), "yyyy q mm/dd h:n"));
+            // The last day of the week that January 1 starts is still in week 1; hh is 24-hour as h.
+            Assert.Equal("1 14", converter.Format(new DateTime(2023, 1, 7, 14, 0, 0), "ww hh"));
             Hosted.InCulture(CultureInfo.InvariantCulture, () =>
             {
                 DateTime result;
@@ -99,6 +105,29 @@ namespace WelveVex.Tests
             Assert.Equal(new CultureInfo(1033).DateTimeFormat.ShortDatePattern, gregorian.DateTimeFormat.ShortDatePattern);
             Assert.IsType<GregorianCalendar>(gregorian.DateTimeFormat.Calendar);
             Assert.Equal("en-GB", new PJContext(new SPRegionalSettings { LocaleId = 2057, CalendarType = 6 }).LocaleCulture.Name);
+        }
+
+        [Fact]
+        public void A_page_request_of_a_Gregorian_user_gets_a_Gregorian_culture()
+        {
+            HttpContext context = new HttpContext(new HttpRequest("", "http://portal/pwa", ""), new HttpResponse(new StringWriter()));
+            context.Handler = new Page();
+            context.Items["SPWeb"] = new SPWeb { RegionalSettings = new SPRegionalSettings { LocaleId = 1065, CalendarType = 1 } };
+            HttpApplication application = new HttpApplication();
+            new InvokeHelper(application).SetField("context", context);
+            HttpContext.Current = context;
+            try
+            {
+                Hosted.InCulture(PersianCalendarHelper.SetPersianCalendar(new CultureInfo("fa-IR"), new DateTimeFormatInfo()), () =>
+                {
+                    new InvokeHelper(new _PwaAuthenticationModule()).Invoke("Application_PreRequestExecuteAppHandler", application, EventArgs.Empty);
+                    Assert.IsType<GregorianCalendar>(CultureInfo.CurrentCulture.DateTimeFormat.Calendar);
+                });
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
         }
     }
 }

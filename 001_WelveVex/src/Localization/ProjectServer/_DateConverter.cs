@@ -179,7 +179,7 @@ namespace WelveVex.Localization.ProjectServer {
                         // Weekday of January 1 relative to firstDayOfWeek; used to offset the
                         // day-of-year into week rows.
                         int num3 = (((((int)date.AddDays((double)(1 - date.DayOfYear)).DayOfWeek) + 7) - firstDayOfWeek) % 7) + 1;
-                        int num4 = ((date.DayOfYear + num3 - 1) / 7) + 1;
+                        int num4 = ((date.DayOfYear + num3 - 2) / 7) + 1;
                         if (firstWeekOfYear > 0) {
                             num4 -= firstWeekOfYear;
                         }
@@ -205,8 +205,12 @@ namespace WelveVex.Localization.ProjectServer {
                         builder.Append(target.Invoke("CompleteDateTime", date).ToString());
                         break;
 
-                    case "ss":
                     case "hh":
+                        token = "HH";
+                        builder.Append(date.ToString(token, CultureInfo.InvariantCulture));
+                        break;
+
+                    case "ss":
                     case "dd":
                     case "ddd":
                     case "dddd":

@@ -79,7 +79,7 @@ namespace WelveVex.Localization.ProjectServer
                 }
 
                 // When calendar type 1 is selected but the culture's calendar is not Gregorian,
-                // the culture is swapped for a cloned copy.
+                // the culture is swapped for a cloned copy on the Gregorian calendar.
                 if (!(System.Threading.Thread.CurrentThread.CurrentCulture.Calendar is System.Globalization.GregorianCalendar))
                 {
                     SPWeb web = SPControl.GetContextWeb(System.Web.HttpContext.Current);
@@ -89,7 +89,9 @@ namespace WelveVex.Localization.ProjectServer
                         SPRegionalSettings settings = (((user != null) && (user.RegionalSettings != null)) ? user.RegionalSettings : web.RegionalSettings);
                         if (settings.CalendarType == 1)
                         {
-                            System.Threading.Thread.CurrentThread.CurrentCulture = (System.Globalization.CultureInfo)System.Threading.Thread.CurrentThread.CurrentCulture.Clone();
+                            System.Globalization.CultureInfo culture = (System.Globalization.CultureInfo)System.Threading.Thread.CurrentThread.CurrentCulture.Clone();
+                            culture.DateTimeFormat.Calendar = new System.Globalization.GregorianCalendar();
+                            System.Threading.Thread.CurrentThread.CurrentCulture = culture;
                         }
                     }
                 }

@@ -32,9 +32,7 @@ namespace WelveVex.Localization.ProjectServer
             bool suppressPreviouslyExistingErrors,
             object table)
         {
-            // Type.GetType with a name that is not assembly-qualified searches only the calling
-            // assembly and mscorlib, so lut is null when the type lives elsewhere.
-            Type lut = Type.GetType("Microsoft.Office.Project.Server.BusinessLayer.LookupTableConfig");
+            Type lut = Type.GetType("Microsoft.Office.Project.Server.BusinessLayer.LookupTableConfig," + ProjectServerAssemblyNames.Project_Server);
             MethodInfo mi = lut.GetMethod("CreateLookupTable");
 
             // A type object is passed as the instance, which is only ignored when the target
@@ -137,13 +135,12 @@ namespace WelveVex.Localization.ProjectServer
 
             try
             {
-                // Only the queue call is guarded; its error message is caught and dropped, so a
-                // failed cleanup gives no signal.
+                // Only the queue call is guarded; a failed cleanup is traced as an error.
                 Microsoft.Office.Project.PWA.PJContext.Current.PSI.TimeSheetWebService.QueueCleanUpTimesheets(st, et);
             }
             catch (System.Exception ex)
             {
-                string x = ex.Message;
+                Utils.TraceError("Cannot clean up the timesheets: {0}", ex.Message);
             }
         }
 
