@@ -1,6 +1,8 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Threading;
+using BlueRider.Sharepoint;
 using Microsoft.Office.Project.Conversion;
 using Microsoft.Office.Project.PWA;
 using Microsoft.SharePoint;
@@ -9,6 +11,7 @@ using Parnian.Library;
 using WelveVex.HookingLibrary;
 using WelveVex.HookingLibrary.ParnianHelpers;
 using WelveVex.Localization.ProjectServer;
+using WelveVex.Localization.SharePoint;
 using Xunit;
 
 namespace WelveVex.Tests
@@ -79,6 +82,24 @@ namespace WelveVex.Tests
             Assert.Equal(7, hooks);
             Assert.True(new ProjectServerLocalizationModule().Inject());
             Assert.Equal(hooks, dateConverterHooks());
+        }
+
+        [Fact]
+        public void A_caller_that_waited_for_the_first_creation_of_the_SharePoint_hooks_adds_none()
+        {
+            Hosted.Activate();
+            InvokeHelper module = new InvokeHelper(null, typeof(SharePointHttpModule));
+            HookingEngine engine = new HookingEngine();
+            Thread second = new Thread(() => SharePointHttpModule.CreateSharePointHooks(engine));
+            lock (module.StaticGetField("SynchRoot"))
+            {
+                module.SetField("SharePointHooksCreated", false);
+                second.Start();
+                Assert.True(SpinWait.SpinUntil(() => second.ThreadState == ThreadState.WaitSleepJoin, 5000));
+                module.SetField("SharePointHooksCreated", true);
+            }
+            second.Join();
+            Assert.Empty(engine.Modules);
         }
 
         [Fact]

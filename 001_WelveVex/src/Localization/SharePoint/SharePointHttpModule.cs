@@ -71,8 +71,8 @@ namespace WelveVex.Localization.SharePoint
         }
 
         /// <summary>
-        /// Runs at most once per process. The flag is read before the lock, so two first callers
-        /// can both pass the check, and the second one adds the same hooks again.
+        /// Runs at most once per process. The flag is read again inside the lock, so a caller that
+        /// waited there while another created the hooks adds none.
         /// </summary>
         public static bool CreateSharePointHooks(HookingEngine engine)
         {
@@ -84,6 +84,11 @@ namespace WelveVex.Localization.SharePoint
                 Utils.TraceStart("Creating SharePoint Hooks");
                 lock (SynchRoot)
                 {
+                    if (SharePointHooksCreated)
+                    {
+                        Utils.TraceUnindent();
+                        return res;
+                    }
                     Utils.TraceDebug("Creating Basic Hooks");
                     // The framework date-format hooks go in before the SharePoint assembly hooks.
                     engine.AddModule(NetFramework._DateTimeFormatInfo.GetTargetModule());
@@ -328,9 +333,9 @@ namespace WelveVex.Localization.SharePoint
             }
             if (resWebServer)
                 Utils.TraceDebug("Test Result: Module found in webServer modules");
-            if (res)
+            if (res && testWebHttpModules)
                 Utils.TraceDebug("Test Result: Module found in system.web modules.");
-            return res;
+            return res && (resWebServer || !testWebServerModules);
         }
 
         /// <summary>
@@ -409,10 +414,9 @@ namespace WelveVex.Localization.SharePoint
                     }
                 }
                 Utils.TraceDebug("Applying Web Config Modifications");
-                // The order here is the reverse of install: the changes are applied first and the
-                // web application is saved afterwards.
-                webApp.WebService.ApplyWebConfigModifications();
+                // As in install, the web application is saved before the changes are applied.
                 webApp.Update();
+                webApp.WebService.ApplyWebConfigModifications();
             }
             catch (Exception ex)
             {

@@ -71,9 +71,8 @@ namespace WelveVex.Localization.SharePoint.Modules
             return CheckConfigFileForPhysicalModifications(site, WebHttpModules, WebServerModules);
         }
         /// <summary>
-        /// Returns only the system.web result. The webServer/modules result is traced but never
-        /// returned, and when system.web is not tested the method returns true unless an exception
-        /// occurs.
+        /// Returns true when the module is found in every section that is tested, or when none is
+        /// tested and no exception occurs.
         /// </summary>
         public static bool CheckConfigFileForPhysicalModifications(Microsoft.SharePoint.SPSite site, bool testWebHttpModules, bool testWebServerModules)
         {
@@ -158,11 +157,11 @@ namespace WelveVex.Localization.SharePoint.Modules
             {
                 Utils.TraceDebug("Test Result: Module found in webServer modules");
             }
-            if (hasModule)
+            if (hasModule && testWebHttpModules)
             {
                 Utils.TraceDebug("Test Result: Module found in system.web modules.");
             }
-            return   hasModule;
+            return   hasModule && (hasModuleInModules || !testWebServerModules);
         }
         public static bool InstallLocalizationModule(Microsoft.SharePoint.SPSite site,
             bool installInHttpModules,
@@ -260,12 +259,9 @@ namespace WelveVex.Localization.SharePoint.Modules
 
                 Utils.TraceDebug("Applying Web Config Modifications");
 
-                // Unlike install, this applies before calling Update, so the removals may not yet
-                // be saved when apply runs.
-                webApp.WebService.ApplyWebConfigModifications();
-
-
+                // As in install, Update saves the removals before the web service applies them.
                 webApp.Update();
+                webApp.WebService.ApplyWebConfigModifications();
             }
             catch (Exception ex)
             {
