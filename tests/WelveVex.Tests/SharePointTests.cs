@@ -62,6 +62,11 @@ namespace WelveVex.Tests
             DateOptions iso = new DateOptions("fa-IR", SPCalendarType.Hijri, true);
             iso.ParseSelectedDate("2023-08-11");
             Assert.Equal(new SimpleDate(1402, 5, 20), iso.SelectedDate);
+
+            // Other calendars keep their own dates when the .NET parser reads the text.
+            DateOptions thai = new DateOptions("th-TH", SPCalendarType.Thai);
+            thai.ParseSelectedDate("11/8/2566 10:00");
+            Assert.Equal(new SimpleDate(2566, 8, 11), thai.SelectedDate);
         }
 
         [Fact]

@@ -285,9 +285,9 @@ namespace WelveVex.BlueRider.SharePoint
 			{
 				if (DateTime.TryParse(inputDate, ((CultureInfo)invokeHelper.GetField("m_CultureInfo")).DateTimeFormat, DateTimeStyles.NoCurrentDateDefault | DateTimeStyles.AssumeLocal, out dateTime))
 				{
-					// DateTime's Year, Month and Day are Gregorian whatever the culture's
-					// calendar.
-					selectedDate = new SimpleDate(dateTime.Year, dateTime.Month, dateTime.Day);
+					// The parts are read back in the culture's calendar, as on Hijri.
+					var calendar = ((CultureInfo)invokeHelper.GetField("m_CultureInfo")).DateTimeFormat.Calendar;
+					selectedDate = new SimpleDate(calendar.GetYear(dateTime), calendar.GetMonth(dateTime), calendar.GetDayOfMonth(dateTime));
 					return true;
 				}
 				selectedDate = default(SimpleDate);
