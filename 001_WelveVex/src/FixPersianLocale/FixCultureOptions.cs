@@ -11,6 +11,6 @@ namespace FixPersianLocale
 		foptCalendarInCulture = 2,
 		foptCalendarInDateFormatInfo = 4,
 		foptOptionalCalendars = 8,
-		foptAll = 16,
+		foptAll = foptCalendarInCulture | foptCalendarInDateFormatInfo | foptOptionalCalendars,
 	}
 }

@@ -35,12 +35,14 @@ namespace WelveVex.BlueRider.SharePoint
                 System.Threading.Thread.MemoryBarrier();
                 bool isreadonly = (bool)helper.GetField("m_isReadOnly");
                     global::BlueRider.Sharepoint.InvokeHelper helper2 = new global::BlueRider.Sharepoint.InvokeHelper(calendar);
+                helper2.Invoke("SetReadOnlyState", isreadonly);
                 helper.SetField("calendar", calendar);
                 // The calendar stored just above is replaced, and the Persian optional calendars
                 // and month names are applied. This happens only on the first read.
                 if (mythis.LCID == 1065)
                 {
                     calendar = new PersianCalendar();
+                    new global::BlueRider.Sharepoint.InvokeHelper(calendar).Invoke("SetReadOnlyState", isreadonly);
                     helper.SetField("calendar", calendar);
                     FixPersianLocale.PersianCultureHelper.FixOptionalCalendars(mythis, FixPersianLocale.PersianCultureHelper.OptionalCalendars.Persian);
                     DateTimeFormatInfo dtfi = mythis.DateTimeFormat;

@@ -165,8 +165,8 @@ namespace WelveVex.Localization.NetFramework
                     info18.SetValue(info, longDatePattern);
                 }
             }
-            catch{
-                
+            catch (Exception ex) {
+                Utils.TraceError("Cannot initialize the date format: {0}", ex.Message);
             }
             
         }

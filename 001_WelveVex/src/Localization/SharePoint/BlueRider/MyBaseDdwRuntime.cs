@@ -11,7 +11,7 @@ namespace WelveVex.Localization.SharePoint.BlueRider
     /// </summary>
     public class MyBaseDdwRuntime
     {
-        private static Hashtable DDWRTcultureInfoTable = new Hashtable();
+        private static Hashtable DDWRTcultureInfoTable = Hashtable.Synchronized(new Hashtable());
 
         [Rider("Microsoft.SharePoint.WebPartPages.BaseDdwRuntime.GetDateTime")]
         public DateTime GetDateTime(string theDate)
@@ -102,9 +102,9 @@ namespace WelveVex.Localization.SharePoint.BlueRider
             {
                 return string.Empty;
             }
-            // The fixed layout is "yyyy-MM-ddTHH:mm", which needs at least 12 characters. For
+            // The fixed layout is "yyyy-MM-ddTHH:mm", which needs at least 16 characters. For
             // example, "2020-03-05T14:07" gives "3/5/2020 2:07 PM".
-            if (stringDate.Length < 12)
+            if (stringDate.Length < 16)
             {
                 return string.Empty;
             }
@@ -199,7 +199,8 @@ namespace WelveVex.Localization.SharePoint.BlueRider
                 if (cultureInfo == null)
                 {
                     cultureInfo = new CultureInfo((int)lcid, false);
-                    cultureInfoTable[lcid] = cultureInfo;
+                    lock (cultureInfoTable.SyncRoot)
+                        cultureInfoTable[lcid] = cultureInfo;
                 }
                 // For 1065 the long date pattern is also set to the short numeric form. This
                 // happens on every call to the shared instance.
