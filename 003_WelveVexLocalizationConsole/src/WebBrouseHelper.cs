@@ -94,9 +94,8 @@ namespace WelveVex.Localization.Console
                     byte[] buffer = new byte[8192];
                     // FileMode.Create truncates an existing file, so a longer old file leaves no
                     // trailing bytes.
-                    System.IO.FileStream fileOutputStream = new System.IO.FileStream(fileName, System.IO.FileMode.Create);
-                    while ((bytesRead = stream.Read(buffer, 0, buffer.Length)) != 0) fileOutputStream.Write(buffer, 0, bytesRead);
-                    fileOutputStream.Close();
+                    using (System.IO.FileStream fileOutputStream = new System.IO.FileStream(fileName, System.IO.FileMode.Create))
+                        while ((bytesRead = stream.Read(buffer, 0, buffer.Length)) != 0) fileOutputStream.Write(buffer, 0, bytesRead);
                 }
             }
             catch { res = false;  }
@@ -152,6 +151,7 @@ namespace WelveVex.Localization.Console
                         {
                             GNTrace.TraceWarning("Failed to write resource file in {0}", fileName);
                         }
+                        manifestResourceStream.Close();
                     }
 
                 }
