@@ -15,7 +15,7 @@ namespace WelveVex.Localization.Console
 {
     class ConsoleInstance
     {
-        void Initialzie()
+        void Initialize()
         {
             
         }
@@ -29,7 +29,7 @@ namespace WelveVex.Localization.Console
         {
             return true;
         }
-        #region Privtare Members
+        #region Private Members
         static string cmdline;
         #endregion
 

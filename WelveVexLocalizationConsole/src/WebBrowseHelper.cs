@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using System.IO;
 using System.Globalization;
 using System.Reflection;
-using GNTrace = WelveVex.HookingLibrary.Utils;
+using WelveVex.HookingLibrary;
 
 namespace WelveVex.Localization.Console
 {
@@ -85,7 +85,6 @@ namespace WelveVex.Localization.Console
 
                 if (System.IO.File.Exists(fileName) == true)
                 {
-                    System.IO.FileInfo inf = new System.IO.FileInfo(fileName);
                     currentSize = new System.IO.FileInfo(fileName).Length;
                 }
                 if (currentSize != stream.Length)
@@ -116,25 +115,23 @@ namespace WelveVex.Localization.Console
             string funcName = "ExtractHTMLResources";
             try
             {
-                GNTrace.TraceStart("Start {0} ", funcName);
+                Utils.TraceStart("Start {0} ", funcName);
                 if (cultureInfo == null)
                     cultureInfo = System.Globalization.CultureInfo.CurrentUICulture;
                 if (string.IsNullOrEmpty(outPutPath))
                     outPutPath = System.Environment.CurrentDirectory;
 
-                GNTrace.TraceDebug("Extracting HTML resources from {0} for Culture:{1}, OutPut to {2}", assembly.GetName().Name, cultureInfo.ToString(), outPutPath);
+                Utils.TraceDebug("Extracting HTML resources from {0} for Culture:{1}, OutPut to {2}", assembly.GetName().Name, cultureInfo.ToString(), outPutPath);
 
-
-                string[] names = assembly.GetManifestResourceNames();
 
                 // The folder is resolved once before the loop. An empty result aborts the whole
                 // extraction through the catch below.
                 string path = CreateResourceDirectory(outPutPath, assembly);
                 if (String.IsNullOrEmpty(path))
-                    throw new IOException(String.Format("Cannot create directory."));
+                    throw new IOException("Cannot create directory.");
                 foreach (string resourceName in assembly.GetManifestResourceNames())
                 {
-                    GNTrace.TraceDebug("Now Processing:{0}", resourceName);
+                    Utils.TraceDebug("Now Processing:{0}", resourceName);
                     // Names ending in ".resources" are compiled resource sets, not files to copy,
                     // so they are skipped.
                     if (!resourceName.EndsWith(".resources"))
@@ -144,12 +141,12 @@ namespace WelveVex.Localization.Console
                         Stream manifestResourceStream = assembly.GetManifestResourceStream(resourceName);
 
                         String fileName = System.IO.Path.Combine(path, shortFileName);
-                        GNTrace.TraceDebug("Writing Resource File :{0}", fileName);
+                        Utils.TraceDebug("Writing Resource File :{0}", fileName);
                         // A single failed write only logs a warning. The loop continues and the
                         // overall status stays true.
                         if (!WriteStreamToFile(manifestResourceStream, fileName))
                         {
-                            GNTrace.TraceWarning("Failed to write resource file in {0}", fileName);
+                            Utils.TraceWarning("Failed to write resource file in {0}", fileName);
                         }
                         manifestResourceStream.Close();
                     }
@@ -159,14 +156,14 @@ namespace WelveVex.Localization.Console
             catch(Exception e)
             {
                 status = false;
-                GNTrace.TraceError("An error occured in {0}:{1}", funcName, e.Message );
-                GNTrace.TraceStop("");
+                Utils.TraceError("An error occured in {0}:{1}", funcName, e.Message );
+                Utils.TraceStop("");
                 throw;
             }
 
             if (status)
-                GNTrace.TraceStop("{0} Successfull",funcName);
-            else GNTrace.TraceStop("{0} Failed.", funcName);
+                Utils.TraceStop("{0} Successfull",funcName);
+            else Utils.TraceStop("{0} Failed.", funcName);
             return status;
         }
 
