@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Security.Policy;
 using BlueRider.Sharepoint;
 using Microsoft.SharePoint.Utilities;
+using FixPersianLocale;
 namespace WelveVex.Localization.NetFramework
 {
     /// <summary>
@@ -28,7 +29,6 @@ namespace WelveVex.Localization.NetFramework
         /// not exist.
         /// </summary>
         private static FieldInfo __GetField(Type t, string FName) {
-            InvokeHelper iH = new InvokeHelper(new object ());
             return t.GetField(FName, BindingFlags.SetField | BindingFlags.GetField | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
         }
 
@@ -49,120 +49,120 @@ namespace WelveVex.Localization.NetFramework
                 object cultureTableRecord = fieldInfo.GetValue(this);
 
 
-                FieldInfo info2 = info.GetType().GetField("amDesignator", BindingFlags.SetField | BindingFlags.GetField | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                if ((info2 != null) && string.IsNullOrEmpty((string)info2.GetValue(this)))
+                FieldInfo amDesignatorField = info.GetType().GetField("amDesignator", BindingFlags.SetField | BindingFlags.GetField | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if ((amDesignatorField != null) && string.IsNullOrEmpty((string)amDesignatorField.GetValue(this)))
                 {
                     // S1159 and S2359 hold the AM and PM designators; "AM" and "PM" are used when
                     // those properties are not found.
-                    PropertyInfo property = cultureTableRecord.GetType().GetProperty("S1159", BindingFlags.SetProperty | BindingFlags.GetProperty | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                    if (property != null)
+                    PropertyInfo amDesignatorProperty = cultureTableRecord.GetType().GetProperty("S1159", BindingFlags.SetProperty | BindingFlags.GetProperty | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                    if (amDesignatorProperty != null)
                     {
-                        info2.SetValue(info, property.GetValue(cultureTableRecord, null));
+                        amDesignatorField.SetValue(info, amDesignatorProperty.GetValue(cultureTableRecord, null));
                     }
                     else
                     {
-                        info2.SetValue(info, "AM");
+                        amDesignatorField.SetValue(info, "AM");
                     }
                 }
-                FieldInfo info3 = info.GetType().GetField("pmDesignator", BindingFlags.SetField | BindingFlags.GetField | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                if ((info3 != null) && string.IsNullOrEmpty((string)info3.GetValue(info)))
+                FieldInfo pmDesignatorField = info.GetType().GetField("pmDesignator", BindingFlags.SetField | BindingFlags.GetField | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if ((pmDesignatorField != null) && string.IsNullOrEmpty((string)pmDesignatorField.GetValue(info)))
                 {
-                    PropertyInfo info5 = cultureTableRecord.GetType().GetProperty("S2359", BindingFlags.SetProperty | BindingFlags.GetProperty | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                    if (info5 != null)
+                    PropertyInfo pmDesignatorProperty = cultureTableRecord.GetType().GetProperty("S2359", BindingFlags.SetProperty | BindingFlags.GetProperty | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                    if (pmDesignatorProperty != null)
                     {
-                        info3.SetValue(info, info5.GetValue(cultureTableRecord, null));
+                        pmDesignatorField.SetValue(info, pmDesignatorProperty.GetValue(cultureTableRecord, null));
                     }
                     else
                     {
-                        info3.SetValue(info, "PM");
+                        pmDesignatorField.SetValue(info, "PM");
                     }
                 }
-                FieldInfo info6 = info.GetType().GetField("longTimePattern", BindingFlags.SetField | BindingFlags.GetField | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                if ((info6 != null) && string.IsNullOrEmpty((string)info6.GetValue(info)))
+                FieldInfo longTimePatternField = info.GetType().GetField("longTimePattern", BindingFlags.SetField | BindingFlags.GetField | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if ((longTimePatternField != null) && string.IsNullOrEmpty((string)longTimePatternField.GetValue(info)))
                 {
-                    PropertyInfo info7 = cultureTableRecord.GetType().GetProperty("STIMEFORMAT", BindingFlags.SetProperty | BindingFlags.GetProperty | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                    if (info7 != null)
+                    PropertyInfo longTimePatternProperty = cultureTableRecord.GetType().GetProperty("STIMEFORMAT", BindingFlags.SetProperty | BindingFlags.GetProperty | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                    if (longTimePatternProperty != null)
                     {
-                        info6.SetValue(info, info7.GetValue(cultureTableRecord, null));
+                        longTimePatternField.SetValue(info, longTimePatternProperty.GetValue(cultureTableRecord, null));
                     }
                     else
                     {
-                        info6.SetValue(info, "HH:mm:ss");
+                        longTimePatternField.SetValue(info, "HH:mm:ss");
                     }
                 }
-                FieldInfo info8 = info.GetType().GetField("firstDayOfWeek", BindingFlags.SetField | BindingFlags.GetField | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                FieldInfo firstDayOfWeekField = info.GetType().GetField("firstDayOfWeek", BindingFlags.SetField | BindingFlags.GetField | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
                 // -1 marks firstDayOfWeek and calendarWeekRule as unset; when the table property
                 // is missing, 1 is stored instead.
-                if ((info8 != null) && (((int)info8.GetValue(info)) == -1))
+                if ((firstDayOfWeekField != null) && (((int)firstDayOfWeekField.GetValue(info)) == -1))
                 {
-                    PropertyInfo info9 = cultureTableRecord.GetType().GetProperty("IFIRSTDAYOFWEEK", BindingFlags.SetProperty | BindingFlags.GetProperty | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                    if (info9 != null)
+                    PropertyInfo firstDayOfWeekProperty = cultureTableRecord.GetType().GetProperty("IFIRSTDAYOFWEEK", BindingFlags.SetProperty | BindingFlags.GetProperty | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                    if (firstDayOfWeekProperty != null)
                     {
-                        info8.SetValue(info, info9.GetValue(cultureTableRecord, null));
+                        firstDayOfWeekField.SetValue(info, firstDayOfWeekProperty.GetValue(cultureTableRecord, null));
                     }
                     else
                     {
-                        info8.SetValue(info, 1);
+                        firstDayOfWeekField.SetValue(info, 1);
                     }
                 }
-                FieldInfo info10 = info.GetType().GetField("calendarWeekRule", BindingFlags.SetField | BindingFlags.GetField | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                if ((info10 != null) && (((int)info10.GetValue(info)) == -1))
+                FieldInfo calendarWeekRuleField = info.GetType().GetField("calendarWeekRule", BindingFlags.SetField | BindingFlags.GetField | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if ((calendarWeekRuleField != null) && (((int)calendarWeekRuleField.GetValue(info)) == -1))
                 {
-                    PropertyInfo info11 = cultureTableRecord.GetType().GetProperty("IFIRSTWEEKOFYEAR", BindingFlags.SetProperty | BindingFlags.GetProperty | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                    if (info11 != null)
+                    PropertyInfo calendarWeekRuleProperty = cultureTableRecord.GetType().GetProperty("IFIRSTWEEKOFYEAR", BindingFlags.SetProperty | BindingFlags.GetProperty | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                    if (calendarWeekRuleProperty != null)
                     {
-                        info10.SetValue(info, info11.GetValue(cultureTableRecord, null));
+                        calendarWeekRuleField.SetValue(info, calendarWeekRuleProperty.GetValue(cultureTableRecord, null));
                     }
                     else
                     {
-                        info10.SetValue(info, 1);
+                        calendarWeekRuleField.SetValue(info, 1);
                     }
                 }
-                FieldInfo info12 = info.GetType().GetField("yearMonthPattern", BindingFlags.SetField | BindingFlags.GetField | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                PropertyInfo info13 = info.Calendar.GetType().GetProperty("ID", BindingFlags.SetProperty | BindingFlags.GetProperty | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                FieldInfo yearMonthPatternField = info.GetType().GetField("yearMonthPattern", BindingFlags.SetField | BindingFlags.GetField | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                PropertyInfo calendarIdProperty = info.Calendar.GetType().GetProperty("ID", BindingFlags.SetProperty | BindingFlags.GetProperty | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
                 // The calendar ID is read through a non-public property and then passed to the
                 // pattern getters below.
-                int calendarId = (int)info13.GetValue(info.Calendar, null);
-                if ((info12 != null) && string.IsNullOrEmpty((string)info12.GetValue(info)))
+                int calendarId = (int)calendarIdProperty.GetValue(info.Calendar, null);
+                if ((yearMonthPatternField != null) && string.IsNullOrEmpty((string)yearMonthPatternField.GetValue(info)))
                 {
-                    MethodInfo info14 = info.GetType().GetMethod("GetYearMonthPattern", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                    MethodInfo getYearMonthPattern = info.GetType().GetMethod("GetYearMonthPattern", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
                     string yearMonthPattern = "";
-                    if (info14 != null)
-                        yearMonthPattern = (string)info14.Invoke(info, new object[] { calendarId });
+                    if (getYearMonthPattern != null)
+                        yearMonthPattern = (string)getYearMonthPattern.Invoke(info, new object[] { calendarId });
 
-                    // When calendar 22 gets no pattern from the culture, a fixed Persian-friendly
-                    // default is used.
-                    if ((calendarId == 22) && (string.IsNullOrEmpty(yearMonthPattern)))
+                    // When the Persian calendar gets no pattern from the culture, a fixed
+                    // Persian-friendly default is used.
+                    if ((calendarId == (int)PersianCultureHelper.OptionalCalendars.Persian) && (string.IsNullOrEmpty(yearMonthPattern)))
                     {
                         yearMonthPattern = "MMMM yyyy";
                     }
-                    info12.SetValue(info, yearMonthPattern);
+                    yearMonthPatternField.SetValue(info, yearMonthPattern);
                 }
-                FieldInfo info16 = info.GetType().GetField("shortDatePattern", BindingFlags.SetField | BindingFlags.GetField | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);                
-                if ((info16 != null) && string.IsNullOrEmpty((string)info16.GetValue(info)))
+                FieldInfo shortDatePatternField = info.GetType().GetField("shortDatePattern", BindingFlags.SetField | BindingFlags.GetField | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);                
+                if ((shortDatePatternField != null) && string.IsNullOrEmpty((string)shortDatePatternField.GetValue(info)))
                 {
-                    MethodInfo info17 = info.GetType().GetMethod("GetShortDatePattern", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                    MethodInfo getShortDatePattern = info.GetType().GetMethod("GetShortDatePattern", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
                     string shortDatePattern = "";
-                    if (info17 != null)
-                        shortDatePattern = (string)info17.Invoke(info, new object[] { calendarId });
-                    if ((calendarId == 22) && string.IsNullOrEmpty(shortDatePattern))
+                    if (getShortDatePattern != null)
+                        shortDatePattern = (string)getShortDatePattern.Invoke(info, new object[] { calendarId });
+                    if ((calendarId == (int)PersianCultureHelper.OptionalCalendars.Persian) && string.IsNullOrEmpty(shortDatePattern))
                     {
                         shortDatePattern = "yyyy/MM/dd";
                     }
-                    info16.SetValue(info, shortDatePattern);
+                    shortDatePatternField.SetValue(info, shortDatePattern);
                 }
-                FieldInfo info18 = info.GetType().GetField("longDatePattern", BindingFlags.SetField | BindingFlags.GetField | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                if ((info18 != null) && string.IsNullOrEmpty((string)info18.GetValue(info)))
+                FieldInfo longDatePatternField = info.GetType().GetField("longDatePattern", BindingFlags.SetField | BindingFlags.GetField | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if ((longDatePatternField != null) && string.IsNullOrEmpty((string)longDatePatternField.GetValue(info)))
                 {
-                    MethodInfo info19 = info.GetType().GetMethod("GetLongDatePattern", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                    MethodInfo getLongDatePattern = info.GetType().GetMethod("GetLongDatePattern", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
                     string longDatePattern = "";
-                    if (info19 != null)
-                        longDatePattern = (string)info19.Invoke(info, new object[] { calendarId }); 
-                    if ((calendarId == 22) && string.IsNullOrEmpty(longDatePattern))
+                    if (getLongDatePattern != null)
+                        longDatePattern = (string)getLongDatePattern.Invoke(info, new object[] { calendarId }); 
+                    if ((calendarId == (int)PersianCultureHelper.OptionalCalendars.Persian) && string.IsNullOrEmpty(longDatePattern))
                     {
                         longDatePattern = "dddd dd MMMM yyyy";
                     }
-                    info18.SetValue(info, longDatePattern);
+                    longDatePatternField.SetValue(info, longDatePattern);
                 }
             }
             catch (Exception ex) {
@@ -198,7 +198,7 @@ namespace WelveVex.Localization.NetFramework
 
         /// <summary>
         /// An empty short date pattern becomes "dd/MM/yyyy", which differs from the "yyyy/MM/dd"
-        /// set for calendar 22 during initialization.
+        /// set for the Persian calendar during initialization.
         /// </summary>
         public string get_ShortDatePattern()
         {
@@ -220,8 +220,8 @@ namespace WelveVex.Localization.NetFramework
             {
                 string t = "ll";
                 t.Normalize();
-                InvokeHelper me = new InvokeHelper(this);
-                object fieldVal = me.GetField("m_cultureTableRecord");
+                InvokeHelper helper = new InvokeHelper(this);
+                object fieldVal = helper.GetField("m_cultureTableRecord");
                 
                 PrintAppDomain();
                 DateTimeFormatInfo info = (object)this as DateTimeFormatInfo;
@@ -305,7 +305,7 @@ namespace WelveVex.Localization.NetFramework
                     string yearMonthPattern = "";
                     if (info14 != null)
                         yearMonthPattern = (string)info14.Invoke(info, new object[] { calendarId });
-                    if ((calendarId == 22) && (string.IsNullOrEmpty(yearMonthPattern)))
+                    if ((calendarId == (int)PersianCultureHelper.OptionalCalendars.Persian) && (string.IsNullOrEmpty(yearMonthPattern)))
                     {
                         yearMonthPattern = "MMMM yyyy";
                     }
@@ -318,7 +318,7 @@ namespace WelveVex.Localization.NetFramework
                     string shortDatePattern = "";
                     if (info17 != null)
                         shortDatePattern = (string)info17.Invoke(info, new object[] { calendarId });
-                    if ((calendarId == 22) && string.IsNullOrEmpty(shortDatePattern))
+                    if ((calendarId == (int)PersianCultureHelper.OptionalCalendars.Persian) && string.IsNullOrEmpty(shortDatePattern))
                     {
                         shortDatePattern = "yyyy/MM/dd";
                     }
@@ -331,7 +331,7 @@ namespace WelveVex.Localization.NetFramework
                     string longDatePattern = "";
                     if (info19 != null)
                         longDatePattern = (string)info19.Invoke(info, new object[] { calendarId });
-                    if ((calendarId == 22) && string.IsNullOrEmpty(longDatePattern))
+                    if ((calendarId == (int)PersianCultureHelper.OptionalCalendars.Persian) && string.IsNullOrEmpty(longDatePattern))
                     {
                         longDatePattern = "dddd dd MMMM yyyy";
                     }
