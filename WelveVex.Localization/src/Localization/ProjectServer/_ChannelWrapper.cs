@@ -17,9 +17,8 @@ namespace WelveVex.Localization.ProjectServer
         /// </summary>
         public object get_Channel()
         {
-            InvokeHelper me = new InvokeHelper(this);
-            object channel = me.GetField("channel");
-            return channel;
+            InvokeHelper helper = new InvokeHelper(this);
+            return helper.GetField("channel");
         }
 
         public static TargetAssembly GetTargetModule()

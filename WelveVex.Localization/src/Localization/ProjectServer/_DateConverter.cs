@@ -56,31 +56,31 @@ namespace WelveVex.Localization.ProjectServer {
             if (textConverter.LocaleCulture.LCID == 1065) {
                 try {
                     {
-                        CultureInfo persianCultureTODO = new CultureInfo(1065);
-                        persianCultureTODO = global::BlueRider.Sharepoint.PersianCalendarHelper.SetPersianCalendar(persianCultureTODO, new DateTimeFormatInfo());
+                        CultureInfo persianCulture = new CultureInfo(1065);
+                        persianCulture = global::BlueRider.Sharepoint.PersianCalendarHelper.SetPersianCalendar(persianCulture, new DateTimeFormatInfo());
                         DateTime dateResult = new DateTime();
-                        String[] dateSeggments = s.Split('/');
+                        String[] dateSegments = s.Split('/');
                         String first = string.Empty;
                         String middle = string.Empty;
-                        String lat = string.Empty;
+                        String last = string.Empty;
 
-                        middle = dateSeggments[1];
+                        middle = dateSegments[1];
                         // A first segment longer than two characters is taken as the year
                         // (year-first); otherwise the third segment is the year (day-first), e.g.
-                        // "20/05/1402" gives first=1402, lat=20.
-                        if (dateSeggments[0].Length > 2) {
-                            first = dateSeggments[0];
-                            lat = dateSeggments[2];
+                        // "20/05/1402" gives first=1402, last=20.
+                        if (dateSegments[0].Length > 2) {
+                            first = dateSegments[0];
+                            last = dateSegments[2];
                         }
                         else {
-                            first = dateSeggments[2];
-                            lat = dateSeggments[0];
+                            first = dateSegments[2];
+                            last = dateSegments[0];
                         }
 
                         // Years at or below 1900 are treated as Persian; larger values are assumed
                         // Gregorian and left for the standard parse.
                         if (Int32.Parse(first) <= 1900) {
-                            dateResult = DateTime.Parse(String.Format("{0}/{1}/{2}", first, middle, lat), persianCultureTODO.DateTimeFormat);
+                            dateResult = DateTime.Parse(String.Format("{0}/{1}/{2}", first, middle, last), persianCulture.DateTimeFormat);
                             s = String.Format("{0}/{1}/{2}", dateResult.Year, dateResult.Month, dateResult.Day);
                         }
                     }
@@ -115,7 +115,6 @@ namespace WelveVex.Localization.ProjectServer {
             // without padding is always returned, e.g. "1402/5/20".
             if (textConverter.LocaleCulture.LCID == 1065) {
                 PersianCalendar cal = new PersianCalendar();
-                DateTime p_date = new DateTime(cal.GetYear(date), cal.GetMonth(date), cal.GetDayOfMonth(date), cal);
                 return String.Format("{0}/{1}/{2}", cal.GetYear(date), cal.GetMonth(date), cal.GetDayOfMonth(date));
             }
             // Out-of-range dates under project-range constraint yield the converter's invalid-date
@@ -178,12 +177,12 @@ namespace WelveVex.Localization.ProjectServer {
                     case "ww":
                         // Weekday of January 1 relative to firstDayOfWeek; used to offset the
                         // day-of-year into week rows.
-                        int num3 = (((((int)date.AddDays((double)(1 - date.DayOfYear)).DayOfWeek) + 7) - firstDayOfWeek) % 7) + 1;
-                        int num4 = ((date.DayOfYear + num3 - 2) / 7) + 1;
+                        int firstDayOffset = (((((int)date.AddDays(1 - date.DayOfYear).DayOfWeek) + 7) - firstDayOfWeek) % 7) + 1;
+                        int week = ((date.DayOfYear + firstDayOffset - 2) / 7) + 1;
                         if (firstWeekOfYear > 0) {
-                            num4 -= firstWeekOfYear;
+                            week -= firstWeekOfYear;
                         }
-                        builder.Append(num4.ToString(CultureInfo.InvariantCulture));
+                        builder.Append(week.ToString(CultureInfo.InvariantCulture));
                         break;
 
                     case "mm":
@@ -262,18 +261,18 @@ namespace WelveVex.Localization.ProjectServer {
                 if (((bool)target.GetProperty("RoundToMinute")) && (value.Second >= 30)) {
                     value = value.AddSeconds(30.0);
                 }
-                var obj3 = target.Invoke("GetFormatString", value, format);
-                if (obj3 != null) {
-                    object textConverterObjX = target.GetField("textConverter");
+                var formatString = target.Invoke("GetFormatString", value, format);
+                if (formatString != null) {
+                    object textConverterObj = target.GetField("textConverter");
                     // Persian locale formats through a culture fixed to the Persian calendar so
                     // year, month and day come out in Persian.
-                    if (textConverterObjX != null && ((TextConverter)textConverterObjX).LocaleCulture.LCID == 1065) {
-                        CultureInfo persianCultureTODO = new CultureInfo(1065);
-                        persianCultureTODO = global::BlueRider.Sharepoint.PersianCalendarHelper.SetPersianCalendar(persianCultureTODO, new DateTimeFormatInfo());
-                        result = value.ToString(obj3.ToString(), persianCultureTODO.DateTimeFormat);
+                    if (textConverterObj != null && ((TextConverter)textConverterObj).LocaleCulture.LCID == 1065) {
+                        CultureInfo persianCulture = new CultureInfo(1065);
+                        persianCulture = global::BlueRider.Sharepoint.PersianCalendarHelper.SetPersianCalendar(persianCulture, new DateTimeFormatInfo());
+                        result = value.ToString(formatString.ToString(), persianCulture.DateTimeFormat);
                     }
                     else {
-                        result = value.ToString(obj3.ToString(), ((TextConverter)target.GetField("textConverter")).DateFormat);
+                        result = value.ToString(formatString.ToString(), ((TextConverter)target.GetField("textConverter")).DateFormat);
                     }
                 }
                 else {
@@ -294,28 +293,28 @@ namespace WelveVex.Localization.ProjectServer {
             if (value is string) {
                 if (textConverter.LocaleCulture.LCID == 1065) {
                     try {
-                        CultureInfo persianCultureTODO = new CultureInfo(1065);
-                        persianCultureTODO = global::BlueRider.Sharepoint.PersianCalendarHelper.SetPersianCalendar(persianCultureTODO, new DateTimeFormatInfo());
+                        CultureInfo persianCulture = new CultureInfo(1065);
+                        persianCulture = global::BlueRider.Sharepoint.PersianCalendarHelper.SetPersianCalendar(persianCulture, new DateTimeFormatInfo());
                         DateTime dateResult = new DateTime();
-                        String[] dateSeggments = ((string)value).Split('/');
+                        String[] dateSegments = ((string)value).Split('/');
                         String first = string.Empty;
                         String middle = string.Empty;
-                        String lat = string.Empty;
+                        String last = string.Empty;
 
-                        middle = dateSeggments[1];
-                        if (dateSeggments[0].Length > 2) {
-                            first = dateSeggments[0];
-                            lat = dateSeggments[2];
+                        middle = dateSegments[1];
+                        if (dateSegments[0].Length > 2) {
+                            first = dateSegments[0];
+                            last = dateSegments[2];
                         }
                         else {
-                            first = dateSeggments[2];
-                            lat = dateSeggments[0];
+                            first = dateSegments[2];
+                            last = dateSegments[0];
                         }
 
                         // Year above 1900 is left for ParseCore; a Persian one is re-expressed as
                         // a short date string in the current culture.
                         if (Int32.Parse(first) <= 1900) {
-                            dateResult = DateTime.Parse(string.Format("{0}/{1}/{2}", first, middle, lat), persianCultureTODO.DateTimeFormat);
+                            dateResult = DateTime.Parse(string.Format("{0}/{1}/{2}", first, middle, last), persianCulture.DateTimeFormat);
                             value = dateResult.ToShortDateString() ;
                         }
                     }
@@ -372,9 +371,9 @@ namespace WelveVex.Localization.ProjectServer {
                 try {
                     // Digits between "/Date(" and ")/"; overflow is not caught here and propagates
                     // as OverflowException.
-                    var a = long.Parse(serializedDate.Substring(6, serializedDate.Length - 2 - 6));
-                    a = JsonUtility.JsTicksToDateTicks(a);
-                    value = new DateTime(a);
+                    var ticks = long.Parse(serializedDate.Substring(6, serializedDate.Length - 2 - 6));
+                    ticks = JsonUtility.JsTicksToDateTicks(ticks);
+                    value = new DateTime(ticks);
                 }
                 catch (ArgumentOutOfRangeException) {
                 }
@@ -399,8 +398,8 @@ namespace WelveVex.Localization.ProjectServer {
 
             // Always false, so the guarded tracing is off; the trace at the else branch below
             // still runs whenever parsing fails.
-            bool bTrue = false;
-            if (bTrue) {
+            bool trace = false;
+            if (trace) {
                 Utils.TraceDebug("ParseCore:: s:{0}, LanguageCulture:{1}, Culture:'{2}' Calendar:{3}, ShortDatePatterb:{4}, ThreadCulture:{5}, ThreadCultureCalendar{6}",
                                             s, textConverter.LanguageCulture.LCID, textConverter.LocaleCulture.LCID,
                                             textConverter.DateFormat.Calendar.GetType().Name,
@@ -416,7 +415,7 @@ namespace WelveVex.Localization.ProjectServer {
             // dates.
             if (CultureInfo.CurrentCulture.DateTimeFormat.Calendar.GetType() == typeof(PersianCalendar)) {
                 if (textConverter.DateFormat.Calendar.GetType() != typeof(PersianCalendar)) {
-                    if (bTrue) {
+                    if (trace) {
                         Utils.TraceDebug("Wrong Calendar on DateTimeFormatInfo. Now Fixing it");
                     }
                     PersianCalendarHelper.FixPersianDateTimeFormat(textConverter.DateFormat, true);
@@ -429,7 +428,7 @@ namespace WelveVex.Localization.ProjectServer {
                 if (s.IndexOf("/") > 2)
                     textConverter.DateFormat.ShortDatePattern = "yyyy/MM/dd";
 
-                if (bTrue) {
+                if (trace) {
                     Utils.TraceDebug("DateTimeFormat Fixed. Calendar:{0}, ShortDatePattern:{1}",
                                         textConverter.DateFormat.Calendar.GetType().Name,
                                         textConverter.DateFormat.ShortDatePattern);
@@ -438,7 +437,7 @@ namespace WelveVex.Localization.ProjectServer {
             }
 
             if (textConverter.DateFormat.Calendar.GetType() == typeof(PersianCalendar)) {
-                if (bTrue) {
+                if (trace) {
                     Utils.TraceDebug("This is Persian Calendar. Fixing Short Date Format");
                 }
 
@@ -446,7 +445,7 @@ namespace WelveVex.Localization.ProjectServer {
                 if (s.IndexOf("/") > 2)
                     textConverter.DateFormat.ShortDatePattern = "yyyy/MM/dd";
 
-                if (bTrue) {
+                if (trace) {
                     Utils.TraceDebug("DateTimeFormat Fixed. Calendar:{0}, ShortDatePattern:{1}",
                                     textConverter.DateFormat.Calendar.GetType().Name,
                                     textConverter.DateFormat.ShortDatePattern);
@@ -457,7 +456,7 @@ namespace WelveVex.Localization.ProjectServer {
             // culture is aligned to the converter's locale; this change persists on the thread
             // after return.
             if (CultureInfo.CurrentCulture.LCID != textConverter.LocaleCulture.LCID) {
-                if (bTrue) {
+                if (trace) {
                     Utils.TraceDebug("CurrentCulture:{0} != textConverter.LocaleCulture:{1}. CurrentCulture will be set to textConverter.LocaleCulture.",
                         CultureInfo.CurrentCulture.LCID, textConverter.LocaleCulture.LCID);
                 }
@@ -472,14 +471,14 @@ namespace WelveVex.Localization.ProjectServer {
 
             bool parsed = false; CultureInfo cultureSpecified = default;
 
-            if (bTrue) {
+            if (trace) {
                 Utils.TraceDebug("Start analyzing input date...");
             }
             string resultAsString = "";
 
             // Try to parse with Parnian
             parsed = Parnian.Library.PersianCulture.PersianCalendarHelper.AnalyzeDateString(s, textConverter.LocaleCulture, textConverter.LocaleCulture, ref result, ref resultAsString, ref cultureSpecified);
-            if (bTrue && parsed) {
+            if (trace && parsed) {
                 Utils.TraceDebug("Parnian Successfully Parsed Date. Returned Date is'{0}'. Returned String :{1}", DateToString(result), resultAsString);
             }
             else {
@@ -501,20 +500,20 @@ namespace WelveVex.Localization.ProjectServer {
             }  // end if parsed
             
             if (success == TextConversionStatus.FormatError) {
-                if(bTrue)
+                if(trace)
                     Utils.TraceDebug("Calling Custom Parse");
                 var pm = new object[] { s, tryParse, result };
                 success = (TextConversionStatus)target.InvokeByRef("CustomParse", ref pm);
                 result = (DateTime)pm[2];
             }
             if (success == TextConversionStatus.Success) {
-                if (bTrue)
+                if (trace)
                 {
                     Utils.TraceDebug("Parse is successfull Now Adding Time");
                 }
-                // Truncates to whole minutes (600,000,000 ticks is one minute), so seconds and
-                // sub-seconds never survive a successful parse.
-                result = new DateTime(result.Ticks - (result.Ticks % 600000000L));
+                // Truncates to whole minutes, so seconds and sub-seconds never survive a successful
+                // parse.
+                result = new DateTime(result.Ticks - (result.Ticks % TimeSpan.TicksPerMinute));
                 // Only a date with no time part gets the configured default start or finish time;
                 // an input already carrying a time keeps it.
                 if (result.Date == result) {
@@ -534,12 +533,12 @@ namespace WelveVex.Localization.ProjectServer {
                             result = result.AddSeconds(textConverter.Configuration.DateDefaultStartSecs);
                         }
                         else if (missingTimeAction == MissingTimeAction.Finish) {
-                            result = result.AddSeconds((double)textConverter.Configuration.DateDefaultFinishSecs);
+                            result = result.AddSeconds(textConverter.Configuration.DateDefaultFinishSecs);
                         }
                     }
                 }
 
-                if (bTrue)
+                if (trace)
                 {
                     Utils.TraceDebug("Now checking 2 Digit Year s:{0}, result.Year:{1}", s, textConverter.DateFormat.Calendar.GetYear(result));
                 }
@@ -547,36 +546,36 @@ namespace WelveVex.Localization.ProjectServer {
                 // the replacement below works on the Gregorian year; a year of 84 to 99 maps to
                 // 19xx and anything else to 20xx, so 05 becomes 2005.
                 if (!s.Contains(textConverter.DateFormat.Calendar.GetYear(result).ToString(textConverter.LocaleCulture))) {
-                    if (bTrue)
+                    if (trace)
                         Utils.TraceDebug("Fixing 2 Digit Years");
-                    var num1 = result.Year % 100;
-                    var num2 = ((num1 >= 84) && (num1 <= 99)) ? 1900 + num1 : 2000 + num1;
-                    if (result.Year != num2) {
+                    var twoDigitYear = result.Year % 100;
+                    var fullYear = ((twoDigitYear >= 84) && (twoDigitYear <= 99)) ? 1900 + twoDigitYear : 2000 + twoDigitYear;
+                    if (result.Year != fullYear) {
                         // In try mode an impossible date such as Feb 29 in the new year becomes
                         // FormatError instead of throwing; in strict mode the DateTime constructor
                         // exception propagates.
                         if (tryParse) {
                             try {
-                                result = new DateTime(num2, result.Month, result.Day, result.Hour, result.Minute, result.Second, result.Millisecond);
+                                result = new DateTime(fullYear, result.Month, result.Day, result.Hour, result.Minute, result.Second, result.Millisecond);
                             }
                             catch (Exception) {
                                 success = TextConversionStatus.FormatError;
                             }
                         }
                         else {
-                            result = new DateTime(num2, result.Month, result.Day, result.Hour, result.Minute, result.Second, result.Millisecond);
+                            result = new DateTime(fullYear, result.Month, result.Day, result.Hour, result.Minute, result.Second, result.Millisecond);
                         }
                     }
                 }
                 
             }
             else if (!tryParse) {
-                if (bTrue) {
+                if (trace) {
                     Utils.TraceDebug("Throwing Exception");
                 }
                 throw new FormatException();
             }
-            if (bTrue)
+            if (trace)
                 Utils.TraceDebug("Just after Label 0292. result is {0}", DateToString(result));
 
             // The hooked method runs with this bound to a DateConverter instance, so the cast
@@ -585,18 +584,18 @@ namespace WelveVex.Localization.ProjectServer {
             bool constrainToProjectRange = thisObj != null ? thisObj.ConstrainToProjectRange : false;
             if (constrainToProjectRange && success == TextConversionStatus.Success)
             {
-                if (bTrue)
+                if (trace)
                     Utils.TraceDebug("Calling ConstrainDateTime. Result:{0}", DateToString(result));
                 bool constrained = true;
                 result = Utilities.ConstrainDateTime(result, ref constrained);
                 if (!constrained)
                 {
-                    if(bTrue)
+                    if(trace)
                         Utils.TraceDebug("ConstrainDateTime. Failed");
                     success = TextConversionStatus.ErrorInConstraint;
                 }
             }
-            if (bTrue)
+            if (trace)
             {
                 Utils.TraceDebug("Returning Success:{0}, Result:{1}", success.ToString(), DateToString(result));
             }
@@ -633,22 +632,20 @@ namespace WelveVex.Localization.ProjectServer {
 
         public bool TryAutoParseDate(string s, DateTimeFormatInfo dti, out DateTime result, out string resultAsString) {
             var dataReturned = true;
-            var result1 = PersianCulture;
-            
-            DateTime expectedArabicDate;
-            var arabicDtFormatinfo = PersianCulture.DateTimeFormat;
-            bool bTrue = true;
-            if (bTrue) {
+            DateTime parsedDate;
+            var persianDateTimeFormat = PersianCulture.DateTimeFormat;
+            bool trace = true;
+            if (trace) {
                 
                 Utils.TraceDebug("TryAutoParseDate. s:{0}, Calendar:{1}, ShortDateFormat:{2} LongDatePattern",
                     s, dti.Calendar.GetType().Name, dti.ShortDatePattern, dti.LongDatePattern);
             }
             // Mutates the shared cached culture's patterns, so each call leaves them set to the
             // caller's format info.
-            arabicDtFormatinfo.ShortDatePattern = dti.ShortDatePattern;
-            arabicDtFormatinfo.LongDatePattern = dti.LongDatePattern;
+            persianDateTimeFormat.ShortDatePattern = dti.ShortDatePattern;
+            persianDateTimeFormat.LongDatePattern = dti.LongDatePattern;
             
-            DateTime.TryParse(s, arabicDtFormatinfo, DateTimeStyles.NoCurrentDateDefault, out expectedArabicDate);
+            DateTime.TryParse(s, persianDateTimeFormat, DateTimeStyles.NoCurrentDateDefault, out parsedDate);
             // The parse outcome is discarded; the result is always now and the method always
             // returns true.
             result = DateTime.Now;
@@ -668,26 +665,26 @@ namespace WelveVex.Localization.ProjectServer {
                 new ManagedMethodDef(typeof(_DateConverter), "ToStringCore"));
 
 
-            var ms_targetMethodDef = new ManagedMethodDef(typeof(_DateConverter), "Parse1");
+            var parse1Replacement = new ManagedMethodDef(typeof(_DateConverter), "Parse1");
             targetAssembly.AddTargetHook(new ManagedMethodDef("Microsoft.Office.Project.Conversion.DateConverter", "Parse",
-                ms_targetMethodDef), ms_targetMethodDef);
+                parse1Replacement), parse1Replacement);
 
-            var ms_targetMethodDef2 = new ManagedMethodDef(typeof(_DateConverter), "Parse2");
+            var parse2Replacement = new ManagedMethodDef(typeof(_DateConverter), "Parse2");
             targetAssembly.AddTargetHook(new ManagedMethodDef("Microsoft.Office.Project.Conversion.DateConverter", "Parse",
-                ms_targetMethodDef2), ms_targetMethodDef2);
+                parse2Replacement), parse2Replacement);
 
             targetAssembly.AddTargetHook(
                 new ManagedMethodDef("Microsoft.Office.Project.Conversion.DateConverter", "TryParseReturnStatus"),
                 new ManagedMethodDef(typeof(_DateConverter), "TryParseReturnStatus"));
 
 
-            var ms_targetMethodDef3 = new ManagedMethodDef(typeof(_DateConverter), "Format1");
+            var format1Replacement = new ManagedMethodDef(typeof(_DateConverter), "Format1");
             targetAssembly.AddTargetHook(new ManagedMethodDef("Microsoft.Office.Project.Conversion.DateConverter", "Format",
-                ms_targetMethodDef3), ms_targetMethodDef3);
+                format1Replacement), format1Replacement);
 
-            var ms_targetMethodDef4 = new ManagedMethodDef(typeof(_DateConverter), "Format2");
+            var format2Replacement = new ManagedMethodDef(typeof(_DateConverter), "Format2");
             targetAssembly.AddTargetHook(new ManagedMethodDef("Microsoft.Office.Project.Conversion.DateConverter", "Format",
-                ms_targetMethodDef4), ms_targetMethodDef4);
+                format2Replacement), format2Replacement);
 
             targetAssembly.AddTargetHook(
                 new ManagedMethodDef("Microsoft.Office.Project.Conversion.DateConverter", "ParseCore"),

@@ -30,13 +30,13 @@ namespace WelveVex.Localization.ProjectServer
                 SPRegionalSettings regionalSettings = (SPRegionalSettings)invoker.GetProperty("RegionalSettings");
                 CultureInfo culture = new CultureInfo((int)regionalSettings.LocaleId);
 
-                // Calendar type 6 picks the Persian calendar. A Persian locale with any other
-                // calendar type gets the en-US (1033) date formats instead.
-                if (culture.LCID == 1065 && regionalSettings.CalendarType == 6)
+                // The Hijri calendar type picks the Persian calendar. A Persian locale with any
+                // other calendar type gets the en-US (1033) date formats instead.
+                if (culture.LCID == 1065 && regionalSettings.CalendarType == (short)SPCalendarType.Hijri)
                 {
                     culture = global::BlueRider.Sharepoint.PersianCalendarHelper.SetPersianCalendar(culture, new DateTimeFormatInfo());
                 }
-                else if (culture.LCID == 1065 && regionalSettings.CalendarType != 6)
+                else if (culture.LCID == 1065 && regionalSettings.CalendarType != (short)SPCalendarType.Hijri)
                 {
                     // The clone keeps the en-US culture's shared format object unchanged.
                     culture.DateTimeFormat = (DateTimeFormatInfo)new CultureInfo(1033).DateTimeFormat.Clone();

@@ -94,7 +94,7 @@ namespace WelveVex.Localization.ProjectServer
         {
 
             var h = new InvokeHelper(this);
-            int num;
+            int lcid;
             // A set field wins over the numeric LCID; a converted culture is written back so later
             // reads find it ready.
             if (h.GetField("_languageCulture") != null)
@@ -109,12 +109,12 @@ namespace WelveVex.Localization.ProjectServer
             }
             // Falls back to building the culture from the stored LCID; a value that does not
             // parse, or an unknown LCID, gives null.
-            if (int.TryParse(h.GetField("_lcid").ToString(), NumberStyles.Integer, CultureInfo.InvariantCulture, out num))
+            if (int.TryParse(h.GetField("_lcid").ToString(), NumberStyles.Integer, CultureInfo.InvariantCulture, out lcid))
             {
                 try
                 {
-                    CultureInfo cultureInfo = CultureInfo.GetCultureInfo(num);
-                    if (num == 1065)
+                    CultureInfo cultureInfo = CultureInfo.GetCultureInfo(lcid);
+                    if (lcid == 1065)
                     {
                         cultureInfo = PersianCalendarHelper.SetPersianCalendar(cultureInfo, new DateTimeFormatInfo());
                     }

@@ -22,10 +22,10 @@ namespace WelveVex.Localization.ProjectServer
             
             Dictionary<int, int> languages = (Dictionary<int, int>)helper.GetField("m_AllInstalledLanguages");
             
-            int defaulltlcid = (int)helper.GetField("m_DefaultLcid");
+            int defaultLcid = (int)helper.GetField("m_DefaultLcid");
             helper.SetField("m_DefaultLcid", 1033);
-            if (defaulltlcid != 1033)
-                defaulltlcid = 1033;
+            if (defaultLcid != 1033)
+                defaultLcid = 1033;
 
             // Zero or a negative value means no language was given: it returns -1, or the default
             // when useDefaultIfNone is set.
@@ -34,7 +34,7 @@ namespace WelveVex.Localization.ProjectServer
                 if (!useDefaultIfNone)
                     return -1;
                 else
-                    return defaulltlcid;
+                    return defaultLcid;
             }
 
             if (languages.ContainsKey(lcid))
@@ -50,7 +50,7 @@ namespace WelveVex.Localization.ProjectServer
             {
                 if (!useDefaultIfNone)
                     return -1;
-                return defaulltlcid;
+                return defaultLcid;
             }
         }
 

@@ -18,8 +18,6 @@ namespace WelveVex.Localization.ProjectServer
         /// </summary>
         private void Application_PreRequestExecuteAppHandler_New(object oSender, EventArgs ea)
         {
-            // This helper is created but never used.
-            InvokeHelper PwaAuthenticationModule = new InvokeHelper(this);
             HttpApplication appInstance = oSender as HttpApplication;
             if (appInstance.Context.Handler is System.Web.UI.TemplateControl && Microsoft.Office.Project.PWA.PJContext.HasCachedContext)
             {
@@ -49,7 +47,6 @@ namespace WelveVex.Localization.ProjectServer
         /// </summary>
         private void Application_PreRequestExecuteAppHandler(object oSender, EventArgs ea)
         {
-            InvokeHelper PwaAuthenticationModule = new InvokeHelper(this);
             HttpApplication appInstance = oSender as HttpApplication;
             bool trace = false;
             if(trace)
@@ -78,8 +75,8 @@ namespace WelveVex.Localization.ProjectServer
                     Microsoft.Office.Project.PWA.PJContext.Current.ContextInfo.LanguageCulture = bestLang;
                 }
 
-                // When calendar type 1 is selected but the culture's calendar is not Gregorian,
-                // the culture is swapped for a cloned copy on the Gregorian calendar.
+                // When the Gregorian calendar type is selected but the culture's calendar is not
+                // Gregorian, the culture is swapped for a cloned copy on the Gregorian calendar.
                 if (!(System.Threading.Thread.CurrentThread.CurrentCulture.Calendar is System.Globalization.GregorianCalendar))
                 {
                     SPWeb web = SPControl.GetContextWeb(System.Web.HttpContext.Current);
@@ -87,7 +84,7 @@ namespace WelveVex.Localization.ProjectServer
                     {
                         SPUser user = web.CurrentUser;
                         SPRegionalSettings settings = (((user != null) && (user.RegionalSettings != null)) ? user.RegionalSettings : web.RegionalSettings);
-                        if (settings.CalendarType == 1)
+                        if (settings.CalendarType == (short)SPCalendarType.Gregorian)
                         {
                             System.Globalization.CultureInfo culture = (System.Globalization.CultureInfo)System.Threading.Thread.CurrentThread.CurrentCulture.Clone();
                             culture.DateTimeFormat.Calendar = new System.Globalization.GregorianCalendar();
@@ -95,9 +92,9 @@ namespace WelveVex.Localization.ProjectServer
                         }
                     }
                 }
-                // Persian calendar only for LCID 1065 and calendar type 6. The culture is cloned
-                // because the current one may be read-only, and a read-only culture cannot take a
-                // new calendar.
+                // Persian calendar only for LCID 1065 and the Hijri calendar type. The culture is
+                // cloned because the current one may be read-only, and a read-only culture cannot
+                // take a new calendar.
                 if (System.Threading.Thread.CurrentThread.CurrentCulture.LCID == 1065)
                 {
                     SPWeb web = SPControl.GetContextWeb(System.Web.HttpContext.Current);
@@ -105,7 +102,7 @@ namespace WelveVex.Localization.ProjectServer
                     {
                         SPUser user = web.CurrentUser;
                         SPRegionalSettings settings = (((user != null) && (user.RegionalSettings != null)) ? user.RegionalSettings : web.RegionalSettings);
-                        if (settings.CalendarType == 6)
+                        if (settings.CalendarType == (short)SPCalendarType.Hijri)
                         {
                             System.Globalization.CultureInfo culture = (System.Globalization.CultureInfo)System.Threading.Thread.CurrentThread.CurrentCulture.Clone();
                             culture.DateTimeFormat.Calendar = new System.Globalization.PersianCalendar();
@@ -128,19 +125,19 @@ namespace WelveVex.Localization.ProjectServer
                 // Diagnostics only; they run when the trace flag is switched on.
                 if (Microsoft.Office.Project.PWA.PJContext.Current != null)
                 {
-                    var lq = Microsoft.Office.Project.PWA.PJContext.Current.LocaleCulture;
-                    if (lq == null)
+                    var localeCulture = Microsoft.Office.Project.PWA.PJContext.Current.LocaleCulture;
+                    if (localeCulture == null)
                         Utils.TraceDebug("PJContext.Current.LocaleCulture is NULL");
                     else
                         Utils.TraceDebug("PJContext.Current.LocaleCulture:{0}, Calendar:{1}",
-                        lq.LCID, lq.DateTimeFormat.Calendar.GetType().Name);
+                        localeCulture.LCID, localeCulture.DateTimeFormat.Calendar.GetType().Name);
 
-                    var lq2 = Microsoft.Office.Project.PWA.PJContext.Current.LanguageCulture;
-                    if (lq2 == null)
+                    var languageCulture = Microsoft.Office.Project.PWA.PJContext.Current.LanguageCulture;
+                    if (languageCulture == null)
                         Utils.TraceDebug("PJContext.Current.LanguageCulture is NULL");
                     else
                         Utils.TraceDebug("PJContext.Current.LanguageCulture:{0}, Calendar:{1}",
-                        lq2.LCID, lq2.DateTimeFormat.Calendar.GetType().Name);
+                        languageCulture.LCID, languageCulture.DateTimeFormat.Calendar.GetType().Name);
                 }
             }
         }

@@ -11,11 +11,9 @@ using WelveVex.HookingLibrary;
 using BlueRider.Sharepoint;
 using Microsoft.Office.Project.PWA;
 using Microsoft.Office.Project.PWA.Admin;
-using qmd = Microsoft.Office.Project.PWA.CommonControls;
 using System.Threading;
 using Microsoft.Office.Project.PWA.GridStructs;
 using Microsoft.Office.Project.PWA.CommonControls;
-using ssd = Microsoft.Office.Project.PWA.GridStructs;
 namespace WelveVex.Localization.ProjectServer
 {
     public class _SandBox
@@ -73,8 +71,8 @@ namespace WelveVex.Localization.ProjectServer
 
             // Fill writes into a clone, so the schema comes from typedDataSet and the passed data
             // set itself stays empty.
-            DataSet list = typedDataSet.Clone();
-            daResults.Fill(list);
+            DataSet dataSet = typedDataSet.Clone();
+            daResults.Fill(dataSet);
             return daResults;
 
         }
@@ -122,21 +120,21 @@ namespace WelveVex.Localization.ProjectServer
         }
         public void DeleteTimesheets()
         {
-            DateTime st = DateTime.Now;
-            DateTime et = DateTime.Now;
+            DateTime startDate = DateTime.Now;
+            DateTime endDate = DateTime.Now;
             InvokeHelper hlp = new InvokeHelper(this);
             TextBox timeSheetFromDateTextBox = (TextBox)hlp.GetField("timeSheetFromDate");
             TextBox timeSheetToDateTextBox = (TextBox)hlp.GetField("timeSheetToDate");
 
             // Both dates are parsed with the thread's current culture, so text in another calendar
             // or format throws here, outside the try.
-            st = DateTime.Parse(timeSheetFromDateTextBox.Text, Thread.CurrentThread.CurrentCulture);
-            et = DateTime.Parse(timeSheetToDateTextBox.Text, Thread.CurrentThread.CurrentCulture);
+            startDate = DateTime.Parse(timeSheetFromDateTextBox.Text, Thread.CurrentThread.CurrentCulture);
+            endDate = DateTime.Parse(timeSheetToDateTextBox.Text, Thread.CurrentThread.CurrentCulture);
 
             try
             {
                 // Only the queue call is guarded; a failed cleanup is traced as an error.
-                Microsoft.Office.Project.PWA.PJContext.Current.PSI.TimeSheetWebService.QueueCleanUpTimesheets(st, et);
+                Microsoft.Office.Project.PWA.PJContext.Current.PSI.TimeSheetWebService.QueueCleanUpTimesheets(startDate, endDate);
             }
             catch (System.Exception ex)
             {

@@ -61,7 +61,7 @@ namespace WelveVex.Localization.ProjectServer
         /// </summary>
         public static TargetAssembly GetTargetModule()
         {
-            var target = new TargetAssembly(ProjectServerAssemblyNames.Project_Server_Shared); ;
+            var target = new TargetAssembly(ProjectServerAssemblyNames.Project_Server_Shared);
             return target;
 
         }
