@@ -94,36 +94,36 @@ namespace WelveVex.Localization.SharePoint
                     engine.AddModule(NetFramework._DateTimeFormatInfo.GetTargetModule());
                     // A public type is used only to get the full name of the SharePoint assembly,
                     // so the hooks follow whatever version is loaded.
-                    string spasm = typeof(Microsoft.SharePoint.ExternalSecurityWebProperty).Assembly.FullName;
+                    string sharePointAssemblyName = typeof(Microsoft.SharePoint.ExternalSecurityWebProperty).Assembly.FullName;
 
-                    TargetAssembly ass = engine.AddAssembly(spasm);
+                    TargetAssembly sharePointAssembly = engine.AddAssembly(sharePointAssemblyName);
 
 
-                    Type _calendarType = typeof(WelveVex.BlueRider.SharePoint.MyHijriCalendarImp);
+                    Type calendarImplType = typeof(WelveVex.BlueRider.SharePoint.MyHijriCalendarImp);
                     // Redirects SharePoint's Hijri calendar arithmetic to local versions. All four
                     // members are replaced together so that day-to-date and date-to-day
                     // conversions stay consistent with each other.
-                    ass.AddTargetHook(new ManagedMethodDef("Microsoft.SharePoint.Utilities.HijriCalendarImpl", "JulianDayToDate"),
-                        new ManagedMethodDef(_calendarType, "JulianDayToDate"));
-                    ass.AddTargetHook(new ManagedMethodDef("Microsoft.SharePoint.Utilities.HijriCalendarImpl", "DateToJulianDay"),
-                        new ManagedMethodDef(_calendarType, "DateToJulianDay"));
-                    ass.AddTargetHook(new ManagedMethodDef("Microsoft.SharePoint.Utilities.HijriCalendarImpl", "DaysInMonth"),
-                        new ManagedMethodDef(_calendarType, "DaysInMonth"));
-                    ass.AddTargetHook(new ManagedMethodDef("Microsoft.SharePoint.Utilities.HijriCalendarImpl", "MonthsInYear"),
-                        new ManagedMethodDef(_calendarType, "MonthsInYear"));
+                    sharePointAssembly.AddTargetHook(new ManagedMethodDef("Microsoft.SharePoint.Utilities.HijriCalendarImpl", "JulianDayToDate"),
+                        new ManagedMethodDef(calendarImplType, "JulianDayToDate"));
+                    sharePointAssembly.AddTargetHook(new ManagedMethodDef("Microsoft.SharePoint.Utilities.HijriCalendarImpl", "DateToJulianDay"),
+                        new ManagedMethodDef(calendarImplType, "DateToJulianDay"));
+                    sharePointAssembly.AddTargetHook(new ManagedMethodDef("Microsoft.SharePoint.Utilities.HijriCalendarImpl", "DaysInMonth"),
+                        new ManagedMethodDef(calendarImplType, "DaysInMonth"));
+                    sharePointAssembly.AddTargetHook(new ManagedMethodDef("Microsoft.SharePoint.Utilities.HijriCalendarImpl", "MonthsInYear"),
+                        new ManagedMethodDef(calendarImplType, "MonthsInYear"));
 
                     Utils.TraceDebug("Creating DateOption Hooks");
                     Type optionType = typeof(WelveVex.BlueRider.SharePoint.MyDateOptions);
-                    string TargetName = "Microsoft.SharePoint.Utilities.DateOptions";
-                    ass.AddTargetHook(new ManagedMethodDef(TargetName, "SetCalendarTypeFromName"),
+                    string targetName = "Microsoft.SharePoint.Utilities.DateOptions";
+                    sharePointAssembly.AddTargetHook(new ManagedMethodDef(targetName, "SetCalendarTypeFromName"),
                         new ManagedMethodDef(optionType, "SetCalendarTypeFromName"));
-                    ass.AddTargetHook(new ManagedMethodDef(TargetName, "SetCalendarTypeFromCulture"),
+                    sharePointAssembly.AddTargetHook(new ManagedMethodDef(targetName, "SetCalendarTypeFromCulture"),
                         new ManagedMethodDef(optionType, "SetCalendarTypeFromCulture"));
                     // The replacement here has a different name from the target, unlike the other
                     // DateOptions hooks.
-                    ass.AddTargetHook(new ManagedMethodDef(TargetName, "ParseSelectedDate"),
+                    sharePointAssembly.AddTargetHook(new ManagedMethodDef(targetName, "ParseSelectedDate"),
                         new ManagedMethodDef(optionType, "Microsoft_SharePoint_Utilities_DateOptions_ParseSelectedDate"));
-                    ass.AddTargetHook(new ManagedMethodDef(TargetName, "ParseDateWithDotNet"),
+                    sharePointAssembly.AddTargetHook(new ManagedMethodDef(targetName, "ParseDateWithDotNet"),
                         new ManagedMethodDef(optionType, "ParseDateWithDotNet"));
 
                     Utils.TraceDebug("Creating InfoPath Hooks");
@@ -253,14 +253,14 @@ namespace WelveVex.Localization.SharePoint
         /// </summary>
         private static SPWebConfigModification HttpModuleModificationIIS7()
         {
-            string precodition = "integratedMode";
+            string precondition = "integratedMode";
             SPWebConfigModification modification = new SPWebConfigModification();
             modification.Path = @"configuration/system.webServer/modules";
             modification.Owner = ConfigurationOwnerName;
             var webModuleType = typeof(SharePointHttpModule).FullName + "," + typeof(SharePointHttpModule).Assembly.FullName;
-            modification.Name = string.Format("add [@name='{0}'][@type='{1}'][@preCondition='{2}']", HttpModuleName, webModuleType, precodition);
+            modification.Name = string.Format("add [@name='{0}'][@type='{1}'][@preCondition='{2}']", HttpModuleName, webModuleType, precondition);
             modification.Type = SPWebConfigModification.SPWebConfigModificationType.EnsureChildNode;
-            modification.Value = string.Format("<add name='{0}' type='{1}' preCondition='{2}' />", HttpModuleName, webModuleType, precodition);
+            modification.Value = string.Format("<add name='{0}' type='{1}' preCondition='{2}' />", HttpModuleName, webModuleType, precondition);
             return modification;
         }
 

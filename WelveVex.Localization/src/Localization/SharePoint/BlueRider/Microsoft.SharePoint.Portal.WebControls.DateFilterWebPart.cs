@@ -16,20 +16,20 @@ namespace WelveVex.Localization.SharePoint.BlueRider
         /// </summary>
         protected string[] GetUserSelectedValues()
         {
-            InvokeHelper iH = new InvokeHelper(this);
-            iH.Invoke("EnsureChildControls");
-            DateTimeControl dateTimeControl = iH.GetField("datePicker") as DateTimeControl;
+            InvokeHelper helper = new InvokeHelper(this);
+            helper.Invoke("EnsureChildControls");
+            DateTimeControl dateTimeControl = helper.GetField("datePicker") as DateTimeControl;
             string[] strArray = null;
             if ((dateTimeControl != null) && (!dateTimeControl.IsDateEmpty && dateTimeControl.IsValid))
             {
                 
-                DateTime a = dateTimeControl.SelectedDate;
+                DateTime selectedDate = dateTimeControl.SelectedDate;
                 // A date at exactly midnight has zero time ticks and is sent without a time part,
                 // for example "1392-01-15"; otherwise the time is added as "1392-01-15 14:30:00".
-                string persianFormat = (a.TimeOfDay.Ticks == ((long)0)) ? "yyyy-MM-dd" : "yyyy-MM-dd HH\\:mm\\:ss";
+                string persianFormat = (selectedDate.TimeOfDay.Ticks == 0) ? "yyyy-MM-dd" : "yyyy-MM-dd HH\\:mm\\:ss";
                 // The value is formatted with the current culture, so its calendar decides the
                 // year, month and day that are written.
-                string value = a.ToString(persianFormat, CultureInfo.CurrentCulture);
+                string value = selectedDate.ToString(persianFormat, CultureInfo.CurrentCulture);
                 strArray = new string[] { value };
             }
             return strArray;

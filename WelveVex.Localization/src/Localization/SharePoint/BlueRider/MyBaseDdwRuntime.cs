@@ -89,13 +89,13 @@ namespace WelveVex.Localization.SharePoint.BlueRider
                 }
                 if (str.Length != 0)
                 {
-                    CultureInfo cultureInfoTable = MyBaseDdwRuntime.FixCultureInfo(lcid);
-                    if (cultureInfoTable == null)
+                    CultureInfo cultureInfo = MyBaseDdwRuntime.FixCultureInfo(lcid);
+                    if (cultureInfo == null)
                     {
-                        cultureInfoTable = new CultureInfo((int)lcid);
-                        MyBaseDdwRuntime.DDWRTcultureInfoTable[lcid] = cultureInfoTable;
+                        cultureInfo = new CultureInfo((int)lcid);
+                        MyBaseDdwRuntime.DDWRTcultureInfoTable[lcid] = cultureInfo;
                     }
-                    return theDate.ToString(str, cultureInfoTable);
+                    return theDate.ToString(str, cultureInfo);
                 }
             }
             catch (Exception)

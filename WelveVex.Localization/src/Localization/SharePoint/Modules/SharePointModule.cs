@@ -98,11 +98,11 @@ namespace WelveVex.Localization.SharePoint.Modules
                     else
                     {
                         Utils.TraceDebug("Now looking for httpModule:'{0}' in httpModules", MyModuleName);
-                        foreach (System.Web.Configuration.HttpModuleAction ha in httpModSection.Modules)
+                        foreach (System.Web.Configuration.HttpModuleAction moduleAction in httpModSection.Modules)
                         {
                             // Compares the name without regard to case. The type attribute is not
                             // checked.
-                            if (string.Compare(ha.Name, MyModuleName, true) == 0)
+                            if (string.Compare(moduleAction.Name, MyModuleName, true) == 0)
                             {
                                 hasModule = true;
                                 Utils.TraceDebug("Module Found in httpModules section.");

@@ -66,7 +66,7 @@ namespace WelveVex.Localization.SharePoint.Features.Feature1
         public override void FeatureDeactivating(SPFeatureReceiverProperties properties)
         {
             SPWebApplication webApp = null;
-            bool dActivateResult = false;
+            bool deactivateResult = false;
             try
             {
                 Utils.TraceDebug("Feature Deactivating starts.");
@@ -93,7 +93,7 @@ namespace WelveVex.Localization.SharePoint.Features.Feature1
                     Utils.TraceDebug("Now trying to uninstall Localization Module on this web application");
                     // Removes the module for the whole web application even when deactivated from
                     // one site, affecting other sites that share it.
-                    dActivateResult = SharePointHttpModule.UninstallLocalizationModule(webApp);
+                    deactivateResult = SharePointHttpModule.UninstallLocalizationModule(webApp);
 
                     Utils.TraceDebug("Now trying to deactivate Persian Date hooks.");
                 }
@@ -102,10 +102,10 @@ namespace WelveVex.Localization.SharePoint.Features.Feature1
             {
                 // Exceptions are swallowed here too, so deactivation continues and only a warning
                 // shows the failure.
-                dActivateResult = false;
+                deactivateResult = false;
                 Utils.TraceError("An error occured in Feature Dectivation: {0}", ex.Message);
             }
-            if (dActivateResult)
+            if (deactivateResult)
                 Utils.TraceInformation("Feature Successfully Deactivated.");
             else
                 Utils.TraceWarning("Failed to deactivate Localization Feature.");
