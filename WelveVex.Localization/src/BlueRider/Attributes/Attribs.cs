@@ -51,7 +51,7 @@ namespace WelveVex.BlueRider.Attributes
         }
         public ModuleId()
         {
-            m_ModuleId = ((int)(-1)).ToString();
+            m_ModuleId = (-1).ToString();
         }
     }
 }

@@ -28,14 +28,13 @@ namespace WelveVex.BlueRider.SharePoint
                global::BlueRider.Sharepoint.InvokeHelper helperculture = new global::BlueRider.Sharepoint.InvokeHelper(culture);
 
                 ushort calendarId = (ushort)helperculture.GetProperty("ICALENDARTYPE");
-                int num = (int)calendarId;
-                calendar  = (Calendar) helper.InvokeStatic("GetCalendarInstance", num);
+                calendar  = (Calendar) helper.InvokeStatic("GetCalendarInstance", (int)calendarId);
                 // The barrier keeps the calendar creation from being reordered past the store into
                 // the shared field.
                 System.Threading.Thread.MemoryBarrier();
                 bool isreadonly = (bool)helper.GetField("m_isReadOnly");
-                    global::BlueRider.Sharepoint.InvokeHelper helper2 = new global::BlueRider.Sharepoint.InvokeHelper(calendar);
-                helper2.Invoke("SetReadOnlyState", isreadonly);
+                global::BlueRider.Sharepoint.InvokeHelper calendarHelper = new global::BlueRider.Sharepoint.InvokeHelper(calendar);
+                calendarHelper.Invoke("SetReadOnlyState", isreadonly);
                 helper.SetField("calendar", calendar);
                 // The calendar stored just above is replaced, and the Persian optional calendars
                 // and month names are applied. This happens only on the first read.
@@ -45,8 +44,7 @@ namespace WelveVex.BlueRider.SharePoint
                     new global::BlueRider.Sharepoint.InvokeHelper(calendar).Invoke("SetReadOnlyState", isreadonly);
                     helper.SetField("calendar", calendar);
                     FixPersianLocale.PersianCultureHelper.FixOptionalCalendars(mythis, FixPersianLocale.PersianCultureHelper.OptionalCalendars.Persian);
-                    DateTimeFormatInfo dtfi = mythis.DateTimeFormat;
-                    FixPersianLocale.PersianCultureHelper.FixPersianDateTimeFormatMonthNamesOnly(dtfi);
+                    FixPersianLocale.PersianCultureHelper.FixPersianDateTimeFormatMonthNamesOnly(mythis.DateTimeFormat);
                 }
             }
             return calendar;

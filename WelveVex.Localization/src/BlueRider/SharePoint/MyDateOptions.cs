@@ -47,7 +47,7 @@ namespace WelveVex.BlueRider.SharePoint
 					// Genitive month names are copied only in this branch.
 					var cultureInfo = new CultureInfo(1033);
 					var dateTimeFormat = cultureInfo.DateTimeFormat;
-					info.DateTimeFormat.AbbreviatedDayNames = cultureInfo.DateTimeFormat.AbbreviatedDayNames;
+					info.DateTimeFormat.AbbreviatedDayNames = dateTimeFormat.AbbreviatedDayNames;
 					info.DateTimeFormat.ShortestDayNames = dateTimeFormat.ShortestDayNames;
 					info.DateTimeFormat.AbbreviatedMonthNames = dateTimeFormat.AbbreviatedMonthNames;
 					info.DateTimeFormat.AMDesignator = dateTimeFormat.AMDesignator;
@@ -68,7 +68,7 @@ namespace WelveVex.BlueRider.SharePoint
 		[Rider("Microsoft.SharePoint.Utilities.DateOptions.SetCalendarTypeFromName")]
 		public void SetCalendarTypeFromName(SPCalendarType calendarType)
 		{
-			object obj = null;
+			object calendarTypeInfo = null;
 			var invokeHelper = new global::BlueRider.Sharepoint.InvokeHelper(this);
 			if (calendarType == SPCalendarType.Hebrew)
 			{
@@ -76,56 +76,53 @@ namespace WelveVex.BlueRider.SharePoint
 			}
 			// TryGetValue is called through reflection, so the out value comes back in slot 1 of
 			// the argument array.
-			var value = invokeHelper.StaticGetField("SPCalendarTypeLookupTable");
-			var invokeHelper2 = new global::BlueRider.Sharepoint.InvokeHelper(value);
-			var array = new object[] { calendarType, obj };
-			bool result = (bool)invokeHelper2.InvokeByRef("TryGetValue", ref array);
+			var lookupTable = invokeHelper.StaticGetField("SPCalendarTypeLookupTable");
+			var lookupTableHelper = new global::BlueRider.Sharepoint.InvokeHelper(lookupTable);
+			var tryGetValueArgs = new object[] { calendarType, calendarTypeInfo };
+			bool result = (bool)lookupTableHelper.InvokeByRef("TryGetValue", ref tryGetValueArgs);
 			Calendar calendar;
-			global::BlueRider.Sharepoint.InvokeHelper invokeHelper3 = null;
+			global::BlueRider.Sharepoint.InvokeHelper calendarTypeInfoHelper = null;
 			if (result)
 			{
-				obj = array[1];
-				invokeHelper3 = new global::BlueRider.Sharepoint.InvokeHelper(obj);
-				var func = (Func<Calendar>)invokeHelper3.GetProperty("CreateCalendar");
+				calendarTypeInfo = tryGetValueArgs[1];
+				calendarTypeInfoHelper = new global::BlueRider.Sharepoint.InvokeHelper(calendarTypeInfo);
+				var func = (Func<Calendar>)calendarTypeInfoHelper.GetProperty("CreateCalendar");
 				calendar = func();
 				invokeHelper.SetField("m_CalendarType", calendarType);
 			}
 			else
 			{
-				// No table entry means a Gregorian calendar and a null obj. The null obj keeps
-				// invokeHelper3 from being used further down.
+				// No table entry means a Gregorian calendar and a null calendarTypeInfo, which keeps
+				// calendarTypeInfoHelper from being used further down.
 				calendar = new GregorianCalendar();
 				invokeHelper.SetField("m_CalendarType", calendarType);
 			}
 			var cultureInfo = (CultureInfo)invokeHelper.GetField("m_CultureInfo");
 			if(cultureInfo.LCID == 1065)
 			{
-				// cultureInfo2 is the same object as cultureInfo, so changes reach the stored
-				// culture. For 1065, calendar types other than Hijri and Gregorian leave its
-				// calendar unchanged.
-				var cultureInfo2 = cultureInfo;
+				// Changes reach the stored culture. For 1065, calendar types other than Hijri and
+				// Gregorian leave its calendar unchanged.
 				if (calendarType == SPCalendarType.Hijri)
 				{
-					global::BlueRider.Sharepoint.PersianCalendarHelper.FixPersianCulture(cultureInfo2, true);
+					global::BlueRider.Sharepoint.PersianCalendarHelper.FixPersianCulture(cultureInfo, true);
 					// The thread culture is replaced only when it is the same LCID, so other
 					// languages keep their own thread culture.
-					if (Thread.CurrentThread.CurrentCulture.LCID == cultureInfo2.LCID)
+					if (Thread.CurrentThread.CurrentCulture.LCID == cultureInfo.LCID)
 					{
-						Thread.CurrentThread.CurrentCulture = cultureInfo2;
+						Thread.CurrentThread.CurrentCulture = cultureInfo;
 					}
 				}
 				if (calendarType == SPCalendarType.Gregorian)
 				{
-					cultureInfo2 = cultureInfo;
-					cultureInfo2.DateTimeFormat.Calendar = new GregorianCalendar();
+					cultureInfo.DateTimeFormat.Calendar = new GregorianCalendar();
 				}
 			}
 			else
 			{
-				var array2 = cultureInfo.OptionalCalendars;
+				var optionalCalendars = cultureInfo.OptionalCalendars;
 				// The culture is kept if it already supports the calendar or no entry was found.
 				// Otherwise the entry builds a culture that does.
-				cultureInfo = (array2.Any((Calendar c) => c.Equals(calendar)) || obj == null ? cultureInfo : ((CultureInfo)invokeHelper3.Invoke("CreateCulture", new object[0])));
+				cultureInfo = (optionalCalendars.Any((Calendar c) => c.Equals(calendar)) || calendarTypeInfo == null ? cultureInfo : ((CultureInfo)calendarTypeInfoHelper.Invoke("CreateCulture", new object[0])));
 				cultureInfo.DateTimeFormat.Calendar = calendar;
 			}
 			cultureInfo = CultureFinalFixups(cultureInfo);
@@ -205,7 +202,7 @@ namespace WelveVex.BlueRider.SharePoint
 				invokeHelper.SetField("m_DowLongDatePattern", "dd MMM yyyy");
 			}
 			SimpleDate simpleDate = default(SimpleDate);
-			var array = new object[]
+			var parseArgs = new object[]
 				{
 						strDate,
 						simpleDate
@@ -222,19 +219,19 @@ namespace WelveVex.BlueRider.SharePoint
 			}
 			// The order is ISO first, then the short pattern, then the .NET parser. A result is
 			// stored only if it is valid in the current calendar with the Hijri adjustment.
-			bool flag = (bool)invokeHelper.GetField("m_bIsoDate");
-			if (flag)
+			bool isIsoDate = (bool)invokeHelper.GetField("m_bIsoDate");
+			if (isIsoDate)
 			{
-				bool flag2 = (bool)invokeHelper.InvokeStaticByRef("ParseISO8601Date", ref array);
-				simpleDate = (SimpleDate)array[1];
-				if (flag2)
+				bool parsed = (bool)invokeHelper.InvokeStaticByRef("ParseISO8601Date", ref parseArgs);
+				simpleDate = (SimpleDate)parseArgs[1];
+				if (parsed)
 				{
 					if ((SPCalendarType)invokeHelper.GetField("m_CalendarType") != SPCalendarType.Gregorian)
 					{
 						// An ISO date is Gregorian, so it goes through its Julian day to reach the
 						// local calendar.
-						int num = SPIntlCal.LocalToJulianDay(SPCalendarType.Gregorian, ref simpleDate);
-						SPIntlCal.JulianDayToLocal((SPCalendarType)invokeHelper.GetField("m_CalendarType"), num, ref simpleDate, (int)invokeHelper.GetField("m_HijriAdjustment"), num);
+						int julianDay = SPIntlCal.LocalToJulianDay(SPCalendarType.Gregorian, ref simpleDate);
+						SPIntlCal.JulianDayToLocal((SPCalendarType)invokeHelper.GetField("m_CalendarType"), julianDay, ref simpleDate, (int)invokeHelper.GetField("m_HijriAdjustment"), julianDay);
 					}
 					if (SPIntlCal.IsLocalDateValid((SPCalendarType)invokeHelper.GetField("m_CalendarType"), ref simpleDate, (int)invokeHelper.GetField("m_HijriAdjustment")))
 					{
@@ -251,9 +248,9 @@ namespace WelveVex.BlueRider.SharePoint
 			}
 			else
 			{
-				bool flag3 = (bool)invokeHelper.InvokeByRef("ParseDateWithDotNet", ref array, parameterModifiers);
-				simpleDate = (SimpleDate)array[1];
-				if (flag3 && SPIntlCal.IsLocalDateValid((SPCalendarType)invokeHelper.GetField("m_CalendarType"), ref simpleDate, (int)invokeHelper.GetField("m_HijriAdjustment")))
+				bool parsed = (bool)invokeHelper.InvokeByRef("ParseDateWithDotNet", ref parseArgs, parameterModifiers);
+				simpleDate = (SimpleDate)parseArgs[1];
+				if (parsed && SPIntlCal.IsLocalDateValid((SPCalendarType)invokeHelper.GetField("m_CalendarType"), ref simpleDate, (int)invokeHelper.GetField("m_HijriAdjustment")))
 				{
 					invokeHelper.SetField("m_SelectedDate", simpleDate);
 				}
@@ -304,7 +301,7 @@ namespace WelveVex.BlueRider.SharePoint
 				[2] = true
 			};
 			SimpleDate simpleDate = default(SimpleDate);
-			var array = new object[]
+			var parseDateArgs = new object[]
 			{
 					inputDate,
 					text,
@@ -312,9 +309,9 @@ namespace WelveVex.BlueRider.SharePoint
 			};
 			// ParseDate is called through reflection, and slot 2 gets the out date. On failure the
 			// caller gets the default SimpleDate.
-			bool flag = (bool)invokeHelper.InvokeByRef("ParseDate", ref array, parameterModifiers);
-			selectedDate = (flag ? ((SimpleDate)array[2]) : default(SimpleDate));
-			return flag;
+			bool parsed = (bool)invokeHelper.InvokeByRef("ParseDate", ref parseDateArgs, parameterModifiers);
+			selectedDate = (parsed ? ((SimpleDate)parseDateArgs[2]) : default(SimpleDate));
+			return parsed;
 		}
 
 		public SimpleDate Microsoft_SharePoint_Utilities_DateOptions_get_Today()
@@ -368,17 +365,16 @@ namespace WelveVex.BlueRider.SharePoint
 						toWebLocalTime
 				});
 			}
-			var invokeHelper2 = new global::BlueRider.Sharepoint.InvokeHelper(web);
-			object property = invokeHelper2.GetProperty("Request");
-			var invokeHelper3 = new global::BlueRider.Sharepoint.InvokeHelper(property);
-			string str = (string)invokeHelper3.Invoke("FormatDateAsString", new object[]
+			var webHelper = new global::BlueRider.Sharepoint.InvokeHelper(web);
+			object request = webHelper.GetProperty("Request");
+			var requestHelper = new global::BlueRider.Sharepoint.InvokeHelper(request);
+			return (string)requestHelper.Invoke("FormatDateAsString", new object[]
 			{
 					web.Url,
 					date,
 					(int)fmt,
 					toWebLocalTime
 			});
-			return str;
 		}
 	}
 }

@@ -23,14 +23,14 @@ namespace WelveVex.BlueRider.SharePoint
             {
                 DateTimeFormatInfo dateTimeFormat = value.DateTimeFormat;
             }
-            InvokeHelper me = new InvokeHelper(this);
-            InvokeHelper w = new InvokeHelper(value);
+            InvokeHelper helper = new InvokeHelper(this);
+            InvokeHelper cultureHelper = new InvokeHelper(value);
             // The steps run in this order: validate the culture, set the native thread locale,
             // start tracking, and only then store it in m_CurrentCulture.
-            w.InvokeStatic("CheckNeutral", value);
-            w.InvokeStatic("nativeSetThreadLocale", value.LCID);
-            w.Invoke("StartCrossDomainTracking");
-            me.SetField(
+            cultureHelper.InvokeStatic("CheckNeutral", value);
+            cultureHelper.InvokeStatic("nativeSetThreadLocale", value.LCID);
+            cultureHelper.Invoke("StartCrossDomainTracking");
+            helper.SetField(
                 "m_CurrentCulture", value);
         }
 
@@ -60,8 +60,8 @@ namespace WelveVex.BlueRider.SharePoint
         /// </summary>
         public string FormatValue(object value, string formatString, System.TypeCode typeCode)
         {
-            InvokeHelper him = new InvokeHelper(this);
-            return (string)him.Invoke("FormatValue",value,formatString,typeCode,false);
+            InvokeHelper helper = new InvokeHelper(this);
+            return (string)helper.Invoke("FormatValue",value,formatString,typeCode,false);
         }
 
 

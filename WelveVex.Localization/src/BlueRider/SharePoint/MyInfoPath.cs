@@ -39,7 +39,7 @@ namespace WelveVex.BlueRider.SharePoint
                         // LCID 1065 gets the USEnglish Gregorian variant and other cultures get
                         // the localized one, so the Persian culture keeps a Gregorian calendar
                         // here.
-                        Calendar gregCalendar = (lcid != 1065) ? (Calendar)new GregorianCalendar() : new GregorianCalendar(GregorianCalendarTypes.USEnglish);
+                        Calendar gregCalendar = (lcid != 1065) ? new GregorianCalendar() : new GregorianCalendar(GregorianCalendarTypes.USEnglish);
                         ci.DateTimeFormat.Calendar = gregCalendar;
                         break;
                     case (Microsoft.SharePoint.SPCalendarType.Japan):
@@ -54,8 +54,8 @@ namespace WelveVex.BlueRider.SharePoint
                         break;
                     case (Microsoft.SharePoint.SPCalendarType.Korea):
                         ci = new CultureInfo("ko-KR");
-                        Calendar kalendar = new KoreanCalendar();
-                        ci.DateTimeFormat.Calendar = kalendar;
+                        Calendar koCalendar = new KoreanCalendar();
+                        ci.DateTimeFormat.Calendar = koCalendar;
                         break;
                     // The Hijri calendar type is mapped to fa-IR with the Persian calendar, so
                     // forms set to Hijri show Persian solar dates.
@@ -133,15 +133,15 @@ namespace WelveVex.BlueRider.SharePoint
                 // The call goes through the hooked method, so the culture comes from the
                 // replacement above, including the Hijri-to-Persian mapping.
                 CultureInfo cultureInfoFromLCIDAndCalendarType = (CultureInfo)helper.InvokeStatic("GetCultureInfoFromLCIDAndCalendarType",(int)helper.GetProperty("Lcid"),(Microsoft.SharePoint.SPCalendarType)helper.GetProperty("CalendarType"));
-                InvokeHelper helper2 = new InvokeHelper(null, GetType().BaseType);
-                string formattedDateStr = (string)helper2.InvokeStatic("ReplaceNonLatinDigitsAndPunctuation", (string)formattedValue);
+                InvokeHelper baseTypeHelper = new InvokeHelper(null, GetType().BaseType);
+                string formattedDateStr = (string)baseTypeHelper.InvokeStatic("ReplaceNonLatinDigitsAndPunctuation", formattedValue);
                 string timezone = (string)helper.InvokeStatic("GetTimezone", formattedDateStr);
 				// The timezone suffix is removed before parsing and added back to the result
 				// afterwards.
 				string dateTimeStr = string.IsNullOrEmpty(timezone) ? formattedDateStr : formattedDateStr.Replace(timezone, null);
 				// The array order matches the target's ref or out arguments, which are read back
 				// by index: 1 is the DateTime and 2 is the string.
-				object[] local_TryParse_args = new object[]
+				object[] tryParseArgs = new object[]
 				{
 				dateTimeStr,
 				dateTime,
@@ -169,14 +169,15 @@ namespace WelveVex.BlueRider.SharePoint
                 // format, then loose parsing with that culture, then loose parsing with the
                 // Gregorian culture for the same lcid. The first two culture parses must also pass
                 // ValidateUnformatedDate.
-                if (!(bool)helper.InvokeByRef("TryParseIso8601", ref local_TryParse_args))
+                if (!(bool)helper.InvokeByRef("TryParseIso8601", ref tryParseArgs))
 				{							
-                    // Data type C parses with style flags 3 and 8, which is AllowLeadingWhite |
-                    // AllowTrailingWhite | NoCurrentDateDefault. The other types use no flags.
+                    // Data type C parses with AllowLeadingWhite, AllowTrailingWhite and
+                    // NoCurrentDateDefault. The other types use no flags.
+                    DateTimeStyles styles = (_dataType == dataTypeC) ? DateTimeStyles.AllowLeadingWhite | DateTimeStyles.AllowTrailingWhite | DateTimeStyles.NoCurrentDateDefault : DateTimeStyles.None;
                     if (
-                        (!DateTime.TryParseExact(dateTimeStr, dateFormat, cultureInfoFromLCIDAndCalendarType, (DateTimeStyles)(((_dataType == dataTypeC) ? 3 : 0) | ((_dataType == dataTypeC) ? 8 : 0)), out dateTime) || !(bool)helper.InvokeStatic("ValidateUnformatedDate", dateTime, cultureInfoFromLCIDAndCalendarType)) 
-                        && (!DateTime.TryParse(dateTimeStr, cultureInfoFromLCIDAndCalendarType, (DateTimeStyles)(((_dataType == dataTypeC) ? 3 : 0) | ((_dataType == dataTypeC) ? 8 : 0)), out dateTime) || !(bool)helper.InvokeStatic("ValidateUnformatedDate", dateTime, cultureInfoFromLCIDAndCalendarType)) 
-                        && !DateTime.TryParse(dateTimeStr, (CultureInfo)helper.InvokeStatic("GetCultureInfoFromLCIDAndCalendarType", (int)helper.GetProperty("Lcid"),(Microsoft.SharePoint.SPCalendarType)Microsoft.SharePoint.SPCalendarType.Gregorian), (DateTimeStyles)(((_dataType == dataTypeC) ? 3 : 0) | ((_dataType == dataTypeC) ? 8 : 0)), out dateTime))
+                        (!DateTime.TryParseExact(dateTimeStr, dateFormat, cultureInfoFromLCIDAndCalendarType, styles, out dateTime) || !(bool)helper.InvokeStatic("ValidateUnformatedDate", dateTime, cultureInfoFromLCIDAndCalendarType)) 
+                        && (!DateTime.TryParse(dateTimeStr, cultureInfoFromLCIDAndCalendarType, styles, out dateTime) || !(bool)helper.InvokeStatic("ValidateUnformatedDate", dateTime, cultureInfoFromLCIDAndCalendarType)) 
+                        && !DateTime.TryParse(dateTimeStr, (CultureInfo)helper.InvokeStatic("GetCultureInfoFromLCIDAndCalendarType", (int)helper.GetProperty("Lcid"),Microsoft.SharePoint.SPCalendarType.Gregorian), styles, out dateTime))
 					{
                             // Text that cannot be parsed is returned unchanged.
                             return formattedValue;
@@ -185,8 +186,8 @@ namespace WelveVex.BlueRider.SharePoint
 				}
 				else
 				{
-					dateTime = (DateTime)local_TryParse_args[1];
-					date = (string)local_TryParse_args[2];
+					dateTime = (DateTime)tryParseArgs[1];
+					date = (string)tryParseArgs[2];
 				}
 				// A null timezone adds nothing. An empty timezone appends an empty string, which
 				// leaves the result unchanged.
@@ -218,9 +219,9 @@ namespace WelveVex.BlueRider.SharePoint
 		{
 			StringBuilder sb = new StringBuilder();
 			string[] ignorableStrings = GenerateIgnorableStrings(culture, helper);
-			foreach (string now in ignorableStrings)
+			foreach (string ignorableString in ignorableStrings)
 			{
-				sb.Append(Regex.Escape(now));
+				sb.Append(Regex.Escape(ignorableString));
 				sb.Append("|");
 			}
 			if (sb.Length > 0)
@@ -371,8 +372,8 @@ namespace WelveVex.BlueRider.SharePoint
 			OutputArray(outputText, variableNamePrefix + "k_arrIgnorableStrings", GenerateIgnorableStrings(culture, helper));
 			outputText.WriteLine("{0}=\"{1}\"; ", variableNamePrefix + "k_reIgnorableDateformatStrings", GenerateIgnorableDateformatStringsRegex(culture,helper));
 			outputText.WriteLine("{0}=\"{1}\"; ", variableNamePrefix + "k_strLanguage", culture.TwoLetterISOLanguageName);
-            string IgnorableString = (string)helper.StaticGetField("RegExpFormattingLiterals");
-			outputText.WriteLine("{0}=\"{1}\"; ", variableNamePrefix + "k_reIgnorableStrings", Regex.Escape(IgnorableString));
+            string formattingLiterals = (string)helper.StaticGetField("RegExpFormattingLiterals");
+			outputText.WriteLine("{0}=\"{1}\"; ", variableNamePrefix + "k_reIgnorableStrings", Regex.Escape(formattingLiterals));
             
 			// This uses the first era of the culture's calendar.
 			outputText.WriteLine("{0}=\"{1}\"; ", variableNamePrefix + "k_strEraInfo", culture.DateTimeFormat.GetEraName(culture.Calendar.Eras[0]));
@@ -396,17 +397,17 @@ namespace WelveVex.BlueRider.SharePoint
             BuildUnformatTimeRegExp(outputText, variableNamePrefix + "k_strUnformatTime", culture, helper);
             
             
-            Type _DataNumberInfo = Type.GetType("Microsoft.Office.InfoPath.Server.Controls.NumberFormattingInfo, Microsoft.Office.InfoPath.Server, Version=14.0.0.0, Culture=neutral, PublicKeyToken=71e9bce111e9429c");
-            InvokeHelper helper_Number = new InvokeHelper(null, _DataNumberInfo);
+            Type numberFormattingInfoType = Type.GetType("Microsoft.Office.InfoPath.Server.Controls.NumberFormattingInfo, Microsoft.Office.InfoPath.Server, Version=14.0.0.0, Culture=neutral, PublicKeyToken=71e9bce111e9429c");
+            InvokeHelper numberHelper = new InvokeHelper(null, numberFormattingInfoType);
 
-            outputText.WriteLine("{0}={1}; ", variableNamePrefix + "k_intDecimalSeparator", (int)helper_Number.InvokeStatic("ParseSeparatorString", culture.NumberFormat.NumberDecimalSeparator));
-			outputText.WriteLine("{0}={1}; ", variableNamePrefix + "k_intGroupSeparator", (int)helper_Number.InvokeStatic("ParseSeparatorString", culture.NumberFormat.NumberGroupSeparator));
+            outputText.WriteLine("{0}={1}; ", variableNamePrefix + "k_intDecimalSeparator", (int)numberHelper.InvokeStatic("ParseSeparatorString", culture.NumberFormat.NumberDecimalSeparator));
+			outputText.WriteLine("{0}={1}; ", variableNamePrefix + "k_intGroupSeparator", (int)numberHelper.InvokeStatic("ParseSeparatorString", culture.NumberFormat.NumberGroupSeparator));
 			// The non-negative number format is always written as 0.
 			outputText.WriteLine("{0}={1}; ", variableNamePrefix + "k_intNonNegativeFormat", 0);
 			outputText.WriteLine("{0}={1}; ", variableNamePrefix + "k_intCurrencyNonNegativeFormat", culture.NumberFormat.CurrencyPositivePattern);
 			outputText.WriteLine("{0}={1}; ", variableNamePrefix + "k_intNegativeFormat", culture.NumberFormat.NumberNegativePattern);
 			outputText.WriteLine("{0}={1}; ", variableNamePrefix + "k_intCurrencyNegativeFormat", culture.NumberFormat.CurrencyNegativePattern);
-            outputText.WriteLine("{0}={1}; ", variableNamePrefix + "k_intGrouping", helper_Number.InvokeStatic("EncodeNumberGroupSizes", (CultureInfo)culture));
+            outputText.WriteLine("{0}={1}; ", variableNamePrefix + "k_intGrouping", numberHelper.InvokeStatic("EncodeNumberGroupSizes", culture));
 			// The script variable name depends only on the LCID. For example, 1065 gives
 			// "dateTime1065".
 			variableName = variableNameBase;
